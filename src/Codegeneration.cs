@@ -5,6 +5,7 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.LanguageModelUtilities;
 using PELTELOR.ElreVia.DataSourcesObject;
 using PELTELOR.ElreVia.DataSourcesObject.Provider;
+using PELTELOR.ElreVia.TargetSettings;
 
 namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 {
@@ -97,7 +98,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 if (varName != string.Empty)
                 {
                     string message = string.Format(Strings.ErrorCodes_VariableTypeNotCorrect, _ds.MetaObject.Name);
-                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}'", varName, "DatasourceAppV3", "ConnectionSetup", message);
+                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}')", varName, "DatasourceAppV3", "ConnectionSetup", message);
                     pragmas.Add(_lmb.CreatePragmaStatement2(null, pragmaString));
                 }
             }
@@ -236,7 +237,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             expressions.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("data3"), _lmb.CreateLiteralExpression(null, data3)));
 
             var data4Literals = new List<IExpression>();
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < 8; i++)
             {
                 data4Literals.Add(_lmb.CreateLiteralExpression(null, bytes[8 + i]));
             }            

@@ -17,6 +17,8 @@ using PELTELOR.ElreVia.PlcLogicObject;
 using PELTELOR.ElreVia.Utilities;
 using PELTELOR.ElreVia.Controls;
 using PELTELOR.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.TargetSettings;
+using IVariable = PELTELOR.ElreVia.Core.LanguageModel.IVariable;
 
 namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 	public class CommunicationControl : UserControl, IProviderSettingsControl {

@@ -20,6 +20,7 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.NumberConversion;
 using PELTELOR.ElreVia.DeviceObjectAdditionalBrowseInfo;
 using PELTELOR.ElreVia.DataSourcesProviderApplicationV3;
+using PELTELOR.ElreVia.TargetSettings;
 
 
 namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3

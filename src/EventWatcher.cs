@@ -4,6 +4,8 @@ using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.DataSourcesObject;
 using PELTELOR.ElreVia.DataSourcesObject.Provider;
+using PELTELOR.ElreVia.TargetSettings;
+using IVariable = PELTELOR.ElreVia.DataSourcesObject.Provider.IVariable;
 using System;
 using System.Collections.Generic;
 

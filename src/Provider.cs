@@ -10,6 +10,7 @@ using PELTELOR.ElreVia.Core.Views;
 using PELTELOR.ElreVia.DataSourcesObject;
 using PELTELOR.ElreVia.DataSourcesObject.Communication;
 using PELTELOR.ElreVia.DataSourcesObject.Provider;
+using PELTELOR.ElreVia.TargetSettings;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -207,7 +208,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 
                 // Reading the variables here runs before the error flags are checked.
                 IEnumerable<ITopLevelVariableWithNestedInfo> infos = _builder.ToplevelVariables;
-                if (_builder.Error != ApplicationV3DataModelBuilderError.None)
+                if (_builder.Error != ApplicationV3DataModelBuilderError.No_Error)
                 {
                     // Error is a flag set; several messages can be added in one pass.
                     if ((_builder.Error & ApplicationV3DataModelBuilderError.NoCompileContext) ==

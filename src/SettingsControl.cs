@@ -166,7 +166,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 		private IApplicationV3ProviderSourceNode[] GetPossibleProviderSources(int nProjectHandle, Guid guidObject)
 		{
 			List<IApplicationV3ProviderSourceNode> s = new List<IApplicationV3ProviderSourceNode>();
-			List<obj.IMetaObjectStub> l = Utilities.GetAllPlcLogicDevices(nProjectHandle, GetOwnDevice(nProjectHandle, guidObject), true);
+			IEnumerable<obj.IMetaObjectStub> l = Utilities.GetAllPlcLogicDevices(nProjectHandle, GetOwnDevice(nProjectHandle, guidObject), true);
 			foreach (obj.IMetaObjectStub d in l)
 			{
 				DeviceProviderSourceNode dp = new DeviceProviderSourceNode(d, true);

@@ -48,7 +48,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
         }
         
         /// <summary>
-        ///   Sucht eine lokalisierte Zeichenfolge, die Unable to find application with GUID &apos;{0}&apos; in project &apos;{1}&apos; entspricht.
+        ///   Sucht eine lokalisierte Zeichenfolge, die Unable to find application with GUID &apos;{0}&apos; entspricht.
         /// </summary>
         public static string ApplicationNotFoundError {
             get {
@@ -138,7 +138,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
         }
         
         /// <summary>
-        ///   Sucht eine lokalisierte Zeichenfolge, die Variable &apos;{0}&apos; cannot be of type &apos;{1}&apos; as it must be of type &apos;{2}&apos; because of pragma &apos;{3}&apos; entspricht.
+        ///   Sucht eine lokalisierte Zeichenfolge, die Variable &apos;{0}&apos; cannot be of this type because of the pragma entspricht.
         /// </summary>
         public static string ErrorCodes_VariableTypeNotCorrect {
             get {

@@ -1,4 +1,5 @@
 using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.TargetSettings;
 
 namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 {

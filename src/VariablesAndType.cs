@@ -8,6 +8,7 @@ using PELTELOR.ElreVia.DataSourcesObject.Provider;
 using IVariable = PELTELOR.ElreVia.DataSourcesObject.Provider.IVariable;
 using IDataType = PELTELOR.ElreVia.DataSourcesObject.Provider.IDataType;
 using IArrayDimension = PELTELOR.ElreVia.DataSourcesObject.Provider.IArrayDimension;
+using IArrayType = PELTELOR.ElreVia.DataSourcesObject.Provider.IArrayType;
 
 namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 {

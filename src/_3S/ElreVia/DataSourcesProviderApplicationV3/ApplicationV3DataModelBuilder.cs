@@ -1,20 +1,23 @@
-using _3S.ElreVia.ApplicationObject;
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.DataSourcesObject;
-using _3S.ElreVia.DataSourcesObject.Provider;
-using _3S.ElreVia.DeviceObject;
-using _3S.ElreVia.LanguageModelUtilities;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.ApplicationObject;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.DataSourcesObject;
+using PELTELOR.ElreVia.DataSourcesObject.Provider;
+using PELTELOR.ElreVia.DeviceObject;
+using PELTELOR.ElreVia.LanguageModelUtilities;
+using PELTELOR.ElreVia.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using IVariable = PELTELOR.ElreVia.Core.LanguageModel.IVariable;
+using IArrayType = PELTELOR.ElreVia.Core.LanguageModel.IArrayType;
+using IArrayDimension = PELTELOR.ElreVia.Core.LanguageModel.IArrayDimension;
 
-namespace _3S.ElreVia.DataSourcesProviderApplicationV3
+namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 {
     internal class ApplicationV3DataModelBuilder : IDataModelInformation, IVariablesAndDataTypes
     {
@@ -30,7 +33,7 @@ namespace _3S.ElreVia.DataSourcesProviderApplicationV3
         private Stack _pathStack = new Stack();
         private ApplicationV3DataModelBuilderError _error;
         protected List<IDataType> _dataTypes = new List<IDataType>();
-        protected List<IVariable> _toplevels = new List<IVariable>();
+        protected List<PELTELOR.ElreVia.DataSourcesObject.Provider.IVariable> _toplevels = new List<PELTELOR.ElreVia.DataSourcesObject.Provider.IVariable>();
         private ProviderValidationType _providerValidationType;
         private bool _bContainsEnumType;
         private bool _filled;
@@ -51,7 +54,7 @@ namespace _3S.ElreVia.DataSourcesProviderApplicationV3
 
         #region IVariablesAndDataTypes Members
 
-        public IEnumerable<IVariable> ToplevelVariables
+        public IEnumerable<PELTELOR.ElreVia.DataSourcesObject.Provider.IVariable> ToplevelVariables
         {
             get 
             {
@@ -617,8 +620,8 @@ namespace _3S.ElreVia.DataSourcesProviderApplicationV3
                 {
                     // Border errors are not checked; failed borders give whatever the calls
                     // return.
-                    int iLower = dims[i].LowerBorderInt(ref bErrorOccured, scope);
-                    int iUpper = dims[i].UpperBorderInt(ref bErrorOccured, scope);
+                    int iLower = dims[i].LowerBorderInt(out bErrorOccured, scope);
+                    int iUpper = dims[i].UpperBorderInt(out bErrorOccured, scope);
                     sb.Append($"{iLower}..{iUpper}");
                     if (i < dims.Length - 1)
                         sb.Append(", ");
@@ -661,7 +664,7 @@ namespace _3S.ElreVia.DataSourcesProviderApplicationV3
             bool bErrorOccured = false;
             foreach (IArrayDimension dimension in dimensions)
             {
-                lstDimensionInfos.Add(new ArrayDimension(dimension.LowerBorderInt(ref bErrorOccured, scope), dimension.UpperBorderInt(ref bErrorOccured, scope)));
+                lstDimensionInfos.Add(new ArrayDimension(dimension.LowerBorderInt(out bErrorOccured, scope), dimension.UpperBorderInt(out bErrorOccured, scope)));
             }
             
             List<string> lstSymbols = new List<string>();
