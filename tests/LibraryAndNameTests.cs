@@ -4,6 +4,8 @@ using PELTELOR.ElreVia.DataSourcesObject.Provider;
 using PELTELOR.ElreVia.DataSourcesProviderApplicationV3;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class LibraryAndNameTests
