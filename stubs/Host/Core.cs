@@ -52,7 +52,14 @@ namespace PELTELOR.ElreVia.Core
         public ProjectAttributes[] Attributes { get; set; } = new ProjectAttributes[0];
         public int OpenCount { get; set; }
         public int CloseCount { get; set; }
-        public void Close() { IsOpen = false; CloseCount++; }
+        internal EngineProjects Owner { get; set; }
+        // Closing drops the project's objects; OpenProject of its file loads them again under this handle.
+        public void Close()
+        {
+            IsOpen = false;
+            CloseCount++;
+            Owner?.Unload(this);
+        }
     }
 
     public class EngineProjects
@@ -63,9 +70,27 @@ namespace PELTELOR.ElreVia.Core
 
         public Project CreateProject(string path = null)
         {
-            var p = new Project(path);
+            var p = new Project(path) { Owner = this };
             _projects.Add(p);
             return p;
+        }
+
+        static ObjectManager Objects => ComponentModel.ComponentModel.Singleton.Shared<IObjectManager>() as ObjectManager;
+
+        // Writes the project's object tree to its file (the stand-in's own format).
+        public void SaveProject(IProject project, string path = null)
+        {
+            var p = (Project)project;
+            p.Path = path ?? p.Path;
+            using (var s = File.Create(p.Path))
+                Objects.SaveObjects(p.Handle, s);
+        }
+
+        internal void Unload(Project p)
+        {
+            Objects?.UnloadObjects(p.Handle);
+            if (PrimaryProject == p)
+                PrimaryProject = null;
         }
 
         public Project Find(int handle) => _projects.FirstOrDefault(p => p.Handle == handle);
@@ -78,11 +103,28 @@ namespace PELTELOR.ElreVia.Core
             return _projects.FirstOrDefault(p => !string.IsNullOrEmpty(p.Path) && string.Equals(Path.GetFullPath(p.Path), full, StringComparison.OrdinalIgnoreCase));
         }
 
+        // An open project of that path as it is, else the project loaded from the file the stand-in saved; null if none.
         public IProject OpenProject(string path, params ProjectAttributes[] attributes)
         {
             Project p = Find(path);
-            if (p == null)
-                return null;
+            if (p == null || !p.IsOpen)
+            {
+                if (!File.Exists(path))
+                    return null;
+                bool created = p == null;
+                p = p ?? new Project(Path.GetFullPath(path)) { Owner = this };
+                try
+                {
+                    using (var s = File.OpenRead(path))
+                        Objects.LoadObjects(p.Handle, s, attributes != null && attributes.Contains(ProjectAttributes.ReadOnly));
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+                if (created)
+                    _projects.Add(p);
+            }
             p.IsOpen = true;
             p.OpenCount++;
             p.Attributes = attributes ?? new ProjectAttributes[0];

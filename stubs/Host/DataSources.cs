@@ -25,6 +25,7 @@ namespace PELTELOR.ElreVia.DataSourcesObject
         IEnumerable<IAdditionalBrowseInfo> LastAdditionalBrowseInfoResult { set; }
     }
 
+    [Serializable]
     public class DataSourcesFolder : HostObject, IDataSourcesObject { }
 
     public class DataSource : HostObject, IDataSourceObject, ILanguageModelProvider
@@ -351,6 +352,31 @@ namespace PELTELOR.ElreVia.DataSourcesObject.Provider
         public IEnumerable<IAlarmConfigInfo> AlarmConfigInfos { get; set; } = new IAlarmConfigInfo[0];
     }
 
+    // An entry of an additional browse info set (browse info, text list, image pool or task), named by the host program.
+    public class BrowseInfoItem : IAdditionalBrowseInfo, IAlarmConfigTextListInfo, IImagePoolInfo, ITaskDescription
+    {
+        public string Name { get; set; }
+        public override string ToString() => Name;
+    }
+
+    public class AlarmConfigInfo : IAlarmConfigInfo2
+    {
+        public string Name { get; set; }
+        public IAlarmStateTransitionInfo StateTransitionInfo { get; set; }
+        public override string ToString() => Name;
+    }
+
+    // Gives the additional browse info set the host program put in for an application, else an empty one.
+    public class AdditionalBrowseInfoProvider : IELREVIAApplicationAdditionalBrowseInfoProvider
+    {
+        static readonly Dictionary<Guid, IAdditionalBrowseInfoSet> s_sets = new Dictionary<Guid, IAdditionalBrowseInfoSet>();
+        public static void SetBrowseInfo(Guid applicationGuid, IAdditionalBrowseInfoSet set) { lock (s_sets) s_sets[applicationGuid] = set; }
+        public int ProjectHandle { get; private set; } = -1;
+        public Guid ApplicationGuid { get; private set; }
+        public void Initialize(int projectHandle, Guid applicationGuid) { ProjectHandle = projectHandle; ApplicationGuid = applicationGuid; }
+        public IAdditionalBrowseInfoSet DeriveAdditionalBrowseInfo() { lock (s_sets) return s_sets.TryGetValue(ApplicationGuid, out var s) ? s : new AdditionalBrowseInfoSet(); }
+    }
+
     [TypeGuid("{5E0B8C43-2F5D-4B1E-9A57-3C0D4E6F7A81}")]
     [StorageVersion("3.5.10.0")]
     public class ProviderCredentialsUserPassword : GenericObject2, IProviderCredentialsUserPassword
@@ -361,75 +387,5 @@ namespace PELTELOR.ElreVia.DataSourcesObject.Provider
         public string Username { get; set; } = string.Empty;
         [DefaultSerialization("Password"), StorageVersion("3.5.10.0"), DefaultDuplication(DuplicationMethod.Deep)]
         public string Password { get; set; } = string.Empty;
-    }
-
-    // Provision combo, user and password boxes; every edit goes to the host as an undo action.
-    public class CredentialsUserPasswordControl : UserControl, IProviderCredentialsControl
-    {
-        readonly ComboBox _provision = new ComboBox { Name = "_provision", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Top };
-        readonly TextBox _user = new TextBox { Name = "_user", Dock = DockStyle.Top };
-        readonly TextBox _password = new TextBox { Name = "_password", Dock = DockStyle.Top, UseSystemPasswordChar = true };
-        IProviderCredentialsControlHost _host;
-        bool _loading;
-
-        public CredentialsUserPasswordControl()
-        {
-            _provision.Items.AddRange(Enum.GetNames(typeof(CredentialsUserPasswordProvision)));
-            Controls.AddRange(new Control[] { _password, _user, _provision });
-            Height = _provision.Height + _user.Height + _password.Height;
-            _provision.SelectedIndexChanged += (s, e) => Edit(c => c.CredentialsProvision, (c, v) => c.CredentialsProvision = v, (CredentialsUserPasswordProvision)Math.Max(0, _provision.SelectedIndex));
-            _user.TextChanged += (s, e) => Edit(c => c.Username, (c, v) => c.Username = v, _user.Text);
-            _password.TextChanged += (s, e) => Edit(c => c.Password, (c, v) => c.Password = v, _password.Text);
-        }
-
-        public Control Control => this;
-
-        public void Initialize(IProviderCredentialsControlHost host) { _host = host; Reload(); }
-
-        public void Reload()
-        {
-            var c = _host?.GetSettingsToRead() as IProviderCredentialsUserPassword;
-            _loading = true;
-            try
-            {
-                _provision.SelectedIndex = c == null ? -1 : (int)c.CredentialsProvision;
-                if (_user.Text != (c?.Username ?? "")) _user.Text = c?.Username ?? "";
-                if (_password.Text != (c?.Password ?? "")) _password.Text = c?.Password ?? "";
-                _user.Enabled = _password.Enabled = c != null && c.CredentialsProvision == CredentialsUserPasswordProvision.Fixed;
-            }
-            finally { _loading = false; }
-        }
-
-        void Edit<T>(Func<IProviderCredentialsUserPassword, T> get, Action<IProviderCredentialsUserPassword, T> set, T value)
-        {
-            if (_loading || _host == null)
-                return;
-            var c = _host.GetSettingsToModify() as IProviderCredentialsUserPassword;
-            if (c == null) { Reload(); return; }
-            T old = get(c);
-            if (Equals(old, value))
-                return;
-            _host.BeginCompoundAction("");
-            try { _host.PerformUndoAction(new CredentialsAction<T>(this, set, value, old)); }
-            finally { _host.EndCompoundAction(); }
-        }
-
-        class CredentialsAction<T> : IUndoableAction
-        {
-            readonly CredentialsUserPasswordControl _control;
-            readonly Action<IProviderCredentialsUserPassword, T> _set;
-            readonly T _new, _old;
-            public CredentialsAction(CredentialsUserPasswordControl control, Action<IProviderCredentialsUserPassword, T> set, T newValue, T oldValue) { _control = control; _set = set; _new = newValue; _old = oldValue; }
-            public string Description => string.Empty;
-            public object Undo() { Assign(_old); return null; }
-            public object Redo() { Assign(_new); return null; }
-            public bool Merge(IUndoableAction action) => false;
-            void Assign(T value)
-            {
-                if (_control._host?.GetSettingsToModify() is IProviderCredentialsUserPassword c)
-                    _set(c, value);
-                _control.Reload();
-            }
-        }
     }
 }

@@ -44,6 +44,7 @@ namespace PELTELOR.ElreVia.DeviceObject
         IDeviceIdentification DeviceIdentification { get; }
     }
 
+    [Serializable]
     public class ScanInformation : IScanInformation
     {
         public string DeviceName { get; set; }
@@ -54,6 +55,7 @@ namespace PELTELOR.ElreVia.DeviceObject
         public string TargetName { get; set; }
     }
 
+    [Serializable]
     public class CommunicationSettings : ICommunicationSettings5
     {
         public string Address { get; set; }
@@ -62,12 +64,14 @@ namespace PELTELOR.ElreVia.DeviceObject
         public string Name { get; set; }
     }
 
+    [Serializable]
     public class DeviceProperty : IDeviceProperty
     {
         public DeviceProperty(IDeviceIdentification ident) { DeviceIdentification = ident; }
         public IDeviceIdentification DeviceIdentification { get; }
     }
 
+    [Serializable]
     public class PlcDevice : HostObject, IDeviceObject5
     {
         IDeviceIdentification _noSimulation;
@@ -77,12 +81,16 @@ namespace PELTELOR.ElreVia.DeviceObject
         public CommunicationSettings CommunicationSettings { get; set; } = new CommunicationSettings();
         ICommunicationSettings IDeviceObject.CommunicationSettings => CommunicationSettings;
     }
+    // A device the IDE keeps out of sight (e.g. an embedded part of another device).
+    [Serializable]
+    public class HiddenPlcDevice : PlcDevice, IHiddenObject { }
 }
 
 namespace PELTELOR.ElreVia.ApplicationObject
 {
     public interface IApplicationObject { }
 
+    [Serializable]
     public class PlcApplication : HostObject, IApplicationObject { }
 }
 
@@ -90,6 +98,7 @@ namespace PELTELOR.ElreVia.PlcLogicObject
 {
     public interface IPlcLogicObject { }
 
+    [Serializable]
     public class PlcLogic : HostObject, IPlcLogicObject { }
 }
 

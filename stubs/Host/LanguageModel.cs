@@ -430,7 +430,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
                 mos = mos.ParentObjectGuid == Guid.Empty ? null : om.GetMetaObjectStub(projectHandle, mos.ParentObjectGuid))
             {
                 bool relevant = typeof(DeviceObject.IDeviceObject).IsAssignableFrom(mos.ObjectType) || typeof(ApplicationObject.IApplicationObject).IsAssignableFrom(mos.ObjectType);
-                if (names.Count == 0 || relevant && !typeof(IHiddenObject).IsAssignableFrom(mos.ObjectType))
+                if (names.Count == 0 || relevant && !typeof(IHiddenObject).IsAssignableFrom(mos.ObjectType)
+                    && !Registry.Singleton.SharedAll(typeof(IHiddenObjectAdorner)).Cast<IHiddenObjectAdorner>().Any(a => a.ShouldBeHidden(mos)))
                     names.Insert(0, mos.Name);
             }
             return CompileInfoFileName(applicationGuid, string.Join(".", names), projectPath);

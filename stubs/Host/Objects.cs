@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace PELTELOR.ElreVia.Core.Objects
 {
@@ -105,6 +106,7 @@ namespace PELTELOR.ElreVia.Core.Objects
     }
 
     // Base of the stand-in's object kinds: the object manager tells it where it is stored.
+    [Serializable]
     public abstract class HostObject
     {
         public int ProjectHandle { get; internal set; } = -1;
@@ -136,6 +138,7 @@ namespace PELTELOR.ElreVia.Core.Objects
     // Per project handle a tree of objects (any object; HostObject ones learn their place).
     public class ObjectManager : IObjectManager
     {
+        [Serializable]
         class Entry
         {
             public Guid Guid, Parent;
@@ -181,6 +184,23 @@ namespace PELTELOR.ElreVia.Core.Objects
             foreach (Entry e in removed)
                 ObjectRemoved?.Invoke(this, new ObjectRemovedEventArgs(new StoredMetaObject(projectHandle, e.Guid, e.Name, e.Object)));
         }
+
+        // The project's objects, written to and read from a project file (BinaryFormatter of the tree's entries).
+        public void SaveObjects(int projectHandle, Stream stream)
+            => new BinaryFormatter().Serialize(stream, _projects.TryGetValue(projectHandle, out var objects) ? objects.Values.ToList() : new List<Entry>());
+
+        public void LoadObjects(int projectHandle, Stream stream, bool readOnly)
+        {
+            var entries = (List<Entry>)new BinaryFormatter().Deserialize(stream);
+            _projects[projectHandle] = entries.ToDictionary(e => e.Guid);
+            foreach (Entry e in entries)
+            {
+                e.ReadOnly |= readOnly;
+                Attach(projectHandle, e);
+            }
+        }
+
+        public void UnloadObjects(int projectHandle) => _projects.Remove(projectHandle);
 
         public void RenameObject(int projectHandle, Guid objectGuid, string name)
         {

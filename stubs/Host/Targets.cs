@@ -59,6 +59,7 @@ namespace PELTELOR.ElreVia.Core.Device
         int Type { get; }
     }
 
+    [Serializable]
     public class DeviceIdent : IDeviceIdentification
     {
         public DeviceIdent() { }
@@ -179,6 +180,8 @@ namespace PELTELOR.ElreVia.Core.TargetSettings
         }
 
         public IRegisteredTargetSetting GetSetting(string path) => _settings.TryGetValue(path, out TargetSetting s) ? s : null;
+
+        public bool RemoveSetting(string path) => _settings.Remove(path);
     }
 
     public class TargetSettingsManager : ITargetSettingsManager
