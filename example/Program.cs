@@ -11,6 +11,8 @@ namespace Example
     {
         public static int Main(string[] args)
         {
+            if (Array.IndexOf(args, "--ui") >= 0)
+                return Ui.Run(args);
             ExampleProject example = ExampleProject.Create();
             Console.WriteLine("Project with " + ExampleProject.Device1Name + "." + ExampleProject.App1Name + " and "
                 + ExampleProject.Device2Name + "." + ExampleProject.App2Name + " (data source " + ExampleProject.DataSourceName
@@ -18,6 +20,7 @@ namespace Example
             ExampleProject.Start();
 
             Browse.Run(example);
+            Generation.Run(example);
 
             var resolution = new DataSourcesAppV3SecondLevelResolution();
             string ns, info;

@@ -254,7 +254,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         IExpression Postfix()
         {
             IExpression e = Primary();
-            while (true)
+            while (!(e is IecExpression literal && literal.Kind == ExpressionKind.Literal))
             {
                 if (Accept("."))
                     e = LanguageModelBuilder.Node(ExpressionKind.CompoAccess, null, e, Identifier());
@@ -274,6 +274,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
                 else
                     return e;
             }
+            return e;
         }
 
         // Items up to the closing token; call arguments may be named (x := 1) or outputs (y => v).

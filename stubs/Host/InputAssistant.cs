@@ -98,27 +98,29 @@ namespace PELTELOR.ElreVia.InputAssistant
         }
     }
 
-    // A dialog listing the variables; Chooser, when set, picks instead (e.g. in tests).
+    // A dialog listing the variables the categories offer; gives the one chosen, or "" when cancelled.
     public class InputAssistantService : IInputAssistantService
     {
-        public static Func<IList<string>, string> Chooser { get; set; }
-
         public string Invoke(IInputAssistantCategory[] categories, string stInitialText, string stAccessPath, IInputAssistantItem preselectedItem,
             IInputAssistantCategory initialCategory, object context, int projectHandle, Guid objectGuid, IWin32Window owner)
         {
-            List<string> names = InputAssistantVariables.Collect(categories, projectHandle, objectGuid).Select(i => i.Name).ToList();
-            if (Chooser != null)
-                return Chooser(names) ?? string.Empty;
-            using (var form = new Form { Text = "Input Assistant", Width = 400, Height = 400, StartPosition = FormStartPosition.CenterParent })
+            using (var form = new Form { Name = "InputAssistant", Text = "Input Assistant", ClientSize = new Size(400, 300), StartPosition = FormStartPosition.CenterParent })
             {
-                var list = new ListBox { Dock = DockStyle.Fill };
-                list.Items.AddRange(names.ToArray());
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                list.DoubleClick += (s, e) => { form.DialogResult = DialogResult.OK; };
+                var list = new ListBox { Name = "_variables", Dock = DockStyle.Fill };
+                list.Items.AddRange(InputAssistantVariables.Collect(categories, projectHandle, objectGuid).Select(i => i.Name + " : " + i.Comment).ToArray());
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32, FlowDirection = FlowDirection.RightToLeft };
+                var cancel = new Button { Name = "_cancel", Text = "Cancel", DialogResult = DialogResult.Cancel };
+                var ok = new Button { Name = "_ok", Text = "OK", DialogResult = DialogResult.OK };
+                buttons.Controls.AddRange(new Control[] { cancel, ok });
+                list.DoubleClick += (s, e) => ok.PerformClick();
                 form.Controls.Add(list);
-                form.Controls.Add(ok);
+                form.Controls.Add(buttons);
                 form.AcceptButton = ok;
-                return form.ShowDialog(owner) == DialogResult.OK && list.SelectedItem != null ? (string)list.SelectedItem : string.Empty;
+                form.CancelButton = cancel;
+                if (form.ShowDialog(owner) != DialogResult.OK || list.SelectedItem == null)
+                    return string.Empty;
+                string chosen = (string)list.SelectedItem;
+                return chosen.Substring(0, chosen.IndexOf(" : ", StringComparison.Ordinal));
             }
         }
     }
