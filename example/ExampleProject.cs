@@ -108,9 +108,7 @@ namespace Example
             var device = new PlcDevice { DeviceIdentification = Device2Ident };
             device.CommunicationSettings.Address = "0301.2002";
             OtherDeviceGuid = Objects.AddObject(other.Handle, Guid.Empty, OtherDeviceName, device, new DeviceProperty(Device2Ident));
-            // The PLC logic lies in a hidden device: application paths and the device list pass over it.
-            Guid embedded = Objects.AddObject(other.Handle, OtherDeviceGuid, "Embedded", new HiddenPlcDevice { DeviceIdentification = Device2Ident });
-            Guid logic = Objects.AddObject(other.Handle, embedded, "Plc Logic", new PlcLogic());
+            Guid logic = Objects.AddObject(other.Handle, OtherDeviceGuid, "Plc Logic", new PlcLogic());
             OtherAppGuid = Objects.AddObject(other.Handle, logic, OtherAppName, new PlcApplication());
 
             var c = OtherAppContext = new CompileContext { ApplicationGuid = OtherAppGuid, PointerSize = 4 };
