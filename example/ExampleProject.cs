@@ -63,6 +63,7 @@ namespace Example
                 if (s_started)
                     return;
                 ComponentManager.Singleton.SetPlugInVersion(LanguageModelMgrPlugIn, new Version(3, 5, 18, 0));
+                CompilerVersion.CompilerVersion = new Version(3, 5, 18, 0);
                 SystemInstances = ComponentManager.Singleton.StartSystemInstances(typeof(Provider).Assembly);
                 s_started = true;
             }

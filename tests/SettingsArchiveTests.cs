@@ -34,7 +34,7 @@ namespace Tests
             c.NetworkScanTargetVersion = "1.2.3.4";
             c.NetworkScanTargetType = 4102;
             c.NetworkScanChildOf = "Rack";
-            c.TCPConnectionIPAddressAndPort = "10.0.0.2:11740";
+            c.TCPConnectionIPAddressAndPort = "127.0.0.1:11740";
             c.CredentialsProvision = CredentialsUserPasswordProvision.Fixed;
             c.Username = "me";
             c.Password = "pw";
@@ -51,7 +51,7 @@ namespace Tests
             Assert.Equal((2, 0x100, 0x140, 1, 16, 4), (property.AreaProperty, property.OffsetGet, property.OffsetSet, property.AreaInstance, property.OffsetInstance, property.Size));
             var b = (CommunicationObject)back.Communication;
             Assert.Equal((PlcCommAddressDerivation.Dynamic, "GVL.stConnection", "0301.1001", 9000, true), (b.AddressDerivationType, b.DynSettingVarName, b.TargetAddress, b.CommunicationBufferSize, b.UpdateWhileInStop));
-            Assert.Equal((c.NetworkScanFlags, NetworkLocationType.DirectChildOfAddress, "Node", "0A1B 2C3D", "1.2.3.4", 4102, "Rack", "10.0.0.2:11740"),
+            Assert.Equal((c.NetworkScanFlags, NetworkLocationType.DirectChildOfAddress, "Node", "0A1B 2C3D", "1.2.3.4", 4102, "Rack", "127.0.0.1:11740"),
                 (b.NetworkScanFlags, b.NetworkLocation, b.NetworkScanNodeName, b.NetworkScanTargetId, b.NetworkScanTargetVersion, b.NetworkScanTargetType, b.NetworkScanChildOf, b.TCPConnectionIPAddressAndPort));
             Assert.Equal((CredentialsUserPasswordProvision.Fixed, "me", "pw"), (b.CredentialsProvision, b.Username, b.Password));
             Assert.True(back.DownloadIds.UpToDate);
@@ -90,7 +90,7 @@ namespace Tests
             var c = (CommunicationObject)settings.Communication;
             c.AddressDerivationType = PlcCommAddressDerivation.Dynamic;
             c.DynSettingVarName = "GVL.stConnection";
-            c.TCPConnectionIPAddressAndPort = "10.0.0.2:11740";
+            c.TCPConnectionIPAddressAndPort = "127.0.0.1:11740";
             ArchivedObject archived = ObjectArchive.Write(settings);
             var communication = (ArchivedObject)archived["Communication"];
             foreach (string entry in new[] { "AddrType", "DynSettingVarName", "TcpAddr" })

@@ -248,7 +248,7 @@ namespace PELTELOR.ElreVia.Core.Objects
 
         enum Tag : byte { Null, Bool, Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, Single, Double, Decimal, Char, String, Guid, DateTime, Object, List, Map }
 
-        const string Magic = "ELREVIA-ARCHIVE";
+        const string Magic = "HOST-ARCHIVE";
 
         public static void Save(ArchivedObject archived, Stream stream)
         {

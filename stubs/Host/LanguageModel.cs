@@ -440,7 +440,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
     public class CompilerVersionManager : ICompilerVersionManager6
     {
-        public Version CompilerVersion { get; set; } = new Version(3, 5, 17, 0);
+        public Version CompilerVersion { get; set; }
         public bool CompilerVersionGreaterEq(int major, int minor, int build, int revision) => CompilerVersion >= new Version(major, minor, build, revision);
     }
 }
