@@ -90,7 +90,7 @@ namespace Tests
                 gvl.Add(Var("aGrid", new CompiledArrayType(Scalar(TypeClass.INT), new CompiledArrayDimension(1, 3), new CompiledArrayDimension(0, 4)), 48));
                 gvl.Add(Var("aPairs", new CompiledArrayType(new CompiledUserdefType("ST_Pair", pair.Id), new CompiledArrayDimension(0, 1)), 80));
                 gvl.Add(Var("aNested", new CompiledArrayType(new CompiledArrayType(Scalar(TypeClass.INT), new CompiledArrayDimension(0, 2)), new CompiledArrayDimension(0, 1)), 88));
-                gvl.Add(Var("aPointers", new CompiledArrayType(CompiledType.Pointer(Scalar(TypeClass.LREAL)), new CompiledArrayDimension(0, 1)), 100));
+                gvl.Add(Var("aPointers", new CompiledArrayType(CompiledType.Pointer(Scalar(TypeClass.LREAL), 8), new CompiledArrayDimension(0, 1)), 100));
                 gvl.Add(Var("aMethods", new CompiledArrayType(new CompiledType(TypeClass.Method, "M", 0), new CompiledArrayDimension(0, 1)), 108));
                 gvl.Add(Var("pReal", CompiledType.Pointer(Scalar(TypeClass.LREAL), 8), 112));
             });
@@ -245,7 +245,7 @@ namespace Tests
         {
             Start();
             var example = Create();
-            var context = new CompileContext { ApplicationGuid = example.App1Guid };
+            var context = new CompileContext { ApplicationGuid = example.App1Guid, PointerSize = 8 };
             fill(context);
             LanguageModel.Compile(example.ProjectHandle, example.App1Guid, context);
             var provider = new Provider();

@@ -90,50 +90,24 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
     public interface ISharedMultipleInstancesProvider<T> { IEnumerable<T> Value { get; } }
     public interface IProfileInformation { Profile Profile { get; } }
 
-    // Registry of implementations: the host program's (latest first), then the stand-in's own public classes.
+    // Registry of the stand-in's own implementations: its public classes, one shared instance per class.
     public class ComponentModel
     {
         public static ComponentModel Singleton { get; } = new ComponentModel();
         static readonly Type[] s_ownTypes = typeof(ComponentModel).Assembly.GetTypes()
             .Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null).ToArray();
         readonly object _lock = new object();
-        readonly Dictionary<Type, List<Type>> _registered = new Dictionary<Type, List<Type>>();
-        readonly Dictionary<Type, List<object>> _instances = new Dictionary<Type, List<object>>();
         readonly Dictionary<Type, object> _shared = new Dictionary<Type, object>();
 
         public Profile ActiveProfile { get; set; } = new Profile();
 
-        public void Register(Type service, Type implementation)
-        {
-            if (!service.IsAssignableFrom(implementation))
-                throw new ArgumentException(implementation + " does not implement " + service);
-            lock (_lock) GetList(_registered, service).Insert(0, implementation);
-        }
-
-        public void Register<TService, TImplementation>() where TImplementation : TService => Register(typeof(TService), typeof(TImplementation));
-
-        // Makes the instance the shared one of the service (and one of its multiple instances).
-        public void RegisterInstance<TService>(TService instance) { lock (_lock) GetList(_instances, typeof(TService)).Insert(0, instance); }
-
-        public void Reset() { lock (_lock) { _registered.Clear(); _instances.Clear(); _shared.Clear(); } }
-
-        public IList<Type> GetImplementations(Type service)
-        {
-            lock (_lock)
-            {
-                var result = _registered.TryGetValue(service, out var list) ? new List<Type>(list) : new List<Type>();
-                result.AddRange(s_ownTypes.Where(t => service.IsAssignableFrom(t) && !result.Contains(t)));
-                return result;
-            }
-        }
+        IEnumerable<Type> GetImplementations(Type service) => s_ownTypes.Where(service.IsAssignableFrom);
 
         // One instance per implementation, created on first use; null when the service has no implementation.
         public object Shared(Type service)
         {
             lock (_lock)
             {
-                if (_instances.TryGetValue(service, out var instances) && instances.Count > 0)
-                    return instances[0];
                 Type impl = GetImplementations(service).FirstOrDefault();
                 return impl == null ? null : GetShared(impl);
             }
@@ -144,11 +118,7 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
         public IList<object> SharedAll(Type service)
         {
             lock (_lock)
-            {
-                var result = _instances.TryGetValue(service, out var instances) ? new List<object>(instances) : new List<object>();
-                result.AddRange(GetImplementations(service).Select(GetShared).Where(o => !result.Contains(o)).ToList());
-                return result;
-            }
+                return GetImplementations(service).Select(GetShared).ToList();
         }
 
         // A new instance of the first implementation, or null.
@@ -157,8 +127,6 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
             Type impl = GetImplementations(service).FirstOrDefault();
             return impl == null ? null : Activator.CreateInstance(impl);
         }
-
-        public T Create<T>() => (T)Create(typeof(T));
 
         public void InjectDependencies(object target, Type type)
         {
@@ -190,13 +158,6 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
             if (!_shared.TryGetValue(impl, out object o))
                 _shared[impl] = o = Activator.CreateInstance(impl);
             return o;
-        }
-
-        static List<T> GetList<T>(Dictionary<Type, List<T>> d, Type key)
-        {
-            if (!d.TryGetValue(key, out var list))
-                d[key] = list = new List<T>();
-            return list;
         }
     }
 

@@ -241,7 +241,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         public ICompiledType BaseType { get; set; }
         public virtual int Size(IScope scope) => ByteSize;
         public override string ToString() => Name;
-        public static CompiledType Pointer(ICompiledType target, int pointerSize = 4) => new CompiledType(TypeClass.Pointer, "POINTER TO " + target, pointerSize) { BaseType = target };
+        public static CompiledType Pointer(ICompiledType target, int pointerSize) => new CompiledType(TypeClass.Pointer, "POINTER TO " + target, pointerSize) { BaseType = target };
     }
 
     [Serializable]
@@ -359,7 +359,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         public Guid ApplicationGuid { get; set; }
         public Guid CodeId { get; set; } = Guid.NewGuid();
         public Guid DataId { get; set; } = Guid.NewGuid();
-        public int PointerSize { get; set; } = 4;
+        public int PointerSize { get; set; }
         public List<CompiledSignature> Signatures { get; } = new List<CompiledSignature>();
         public ISignature[] AllSignatures => Signatures.ToArray();
         public IScope CreateGlobalIScope() => new CompileScope(this);
