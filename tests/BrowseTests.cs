@@ -4,6 +4,9 @@ using System.Linq;
 using Example;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.ApplicationObject;
+using PELTELOR.ElreVia.DeviceObject;
+using PELTELOR.ElreVia.PlcLogicObject;
 using PELTELOR.ElreVia.DataSourcesObject.Provider;
 using PELTELOR.ElreVia.DataSourcesProviderApplicationV3;
 using Xunit;
@@ -75,6 +78,33 @@ namespace Tests
             var builder = (ApplicationV3DataModelBuilder)provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid);
             Assert.Empty(builder.ToplevelVariables);
             Assert.Equal(ApplicationV3DataModelBuilderError.NoCompileContext, builder.Error);
+        }
+
+        // Another project's application below a device of a hidden type and a device hidden by an adorner, found by its visible path.
+        [Fact]
+        public void OtherProject_HiddenDevicesAreLeftOutOfTheApplicationPath()
+        {
+            Start();
+            var example = Create();
+            string path = Path.Combine(example.Directory, "Hidden.project");
+            Project other = Engine.Projects.CreateProject(path);
+            Engine.Projects.PrimaryProject = other;
+            Guid line = Objects.AddObject(other.Handle, Guid.Empty, "Line", new PlcDevice());
+            Guid shadow = Objects.AddObject(other.Handle, Objects.AddObject(other.Handle, line, "Coupler", new HiddenPlcDevice()), "Shadow", new PlcDevice());
+            HidingAdorner.HiddenObjects.Add(shadow);
+            Guid pump = Objects.AddObject(other.Handle, Objects.AddObject(other.Handle, shadow, "Plc Logic", new PlcLogic()), "Pump", new PlcApplication());
+            var context = new CompileContext { ApplicationGuid = pump, PointerSize = 4 };
+            context.Add(new CompiledSignature("GVL_Pump", Operator.GlobalVariableList, 4)).Add(Var("nFlow", Scalar(TypeClass.DINT), 0));
+            LanguageModel.Compile(other.Handle, pump, context);
+            Engine.Projects.SaveProject(other);
+            other.Close();
+            Engine.Projects.PrimaryProject = example.Project;
+            var settings = new Settings { ApplicationFromCurrentProject = false, OtherProjectPath = path, ApplicationPath = "Line.Pump" };
+
+            IDataModelInformation model = new Provider().Browse(settings, null, example.ProjectHandle, example.DataSourceGuid);
+
+            Assert.Equal(new[] { "nFlow" }, Members(model, "GVL_Pump").Select(m => m.Name));
+            Assert.Equal(context.CodeId, settings.DownloadIds.CodeGuid);
         }
 
         [Fact]

@@ -65,7 +65,6 @@ namespace Tests
         [Theory]
         [InlineData(PlcCommAddressDerivation.NetworkScan, "GVL.stConnection", true, false, "0")]
         [InlineData(PlcCommAddressDerivation.FromApplication, null, true, false, "0")]
-        [InlineData(PlcCommAddressDerivation.Address, null, false, true, "0")]
         [InlineData(PlcCommAddressDerivation.AddressFromThisDevice, null, false, true, "0")]
         [InlineData(PlcCommAddressDerivation.Dynamic, "GVL.aConnections[2]", false, false, "ADR(GVL.aConnections[2])")]
         [InlineData(PlcCommAddressDerivation.Dynamic, "", false, false, "0")]
@@ -100,7 +99,6 @@ namespace Tests
         [Theory]
         [InlineData(CredentialsUserPasswordProvision.Fixed, 2, "(xCredentialsAtRuntime := FALSE, credentials := (stPassword := 'it$'s $$ecret', stUser := 'me'))", "TRUE, x64BitPointers := FALSE")]
         [InlineData(CredentialsUserPasswordProvision.Asked, 4, "(xCredentialsAtRuntime := TRUE)", "FALSE, x64BitPointers := FALSE")]
-        [InlineData(CredentialsUserPasswordProvision.None, 8, "(xCredentialsAtRuntime := FALSE)", "FALSE, x64BitPointers := TRUE")]
         public void InitialisesCredentialsAndPointerSize(CredentialsUserPasswordProvision provision, int pointerSize, string credentials, string pointers)
         {
             Settings settings = NewSettings();

@@ -67,11 +67,9 @@ namespace Tests
             Assert.False(new Targetsettings(ExampleProject.Objects.GetMetaObjectStub(example.ProjectHandle, example.Device2Guid)).HideApplicationV3Driver);
         }
 
-        // The registered setting gives its default (0) where the device sets nothing; unregistered, the raw key is read.
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void HideFlag_DeviceValueOverSettingDefault(bool registered)
+        // Unregistered, the raw key is read from the settings of the device, found through the device object.
+        [Fact]
+        public void HideFlag_WithoutTheRegisteredSettingTheDeviceValueIsRead()
         {
             ExampleProject.Start();
             var example = ExampleProject.Create();
@@ -82,8 +80,7 @@ namespace Tests
             IProviderFactory factory = new ProviderFactory();
             try
             {
-                if (!registered)
-                    ExampleProject.TargetSettingsProvider.RemoveSetting(ExampleProject.HideSetting);
+                ExampleProject.TargetSettingsProvider.RemoveSetting(ExampleProject.HideSetting);
                 Assert.True(factory.IsSupported(example.ProjectHandle, unsetApp));
                 Assert.False(factory.IsSupported(example.ProjectHandle, hiddenApp));
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Example;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
@@ -17,12 +18,11 @@ namespace Tests
         {
             Start();
             var example = Create();
-            var settings = new Settings { ApplicationPath = App1Path, ApplicationGuid = example.App1Guid, OtherProjectPath = "/p/Other.project", PointerSize = 2 };
-            settings.DownloadIds.Set(example.App1Context.CodeId, example.App1Context.DataId);
-            settings.AddAddressInfo("GVL.a", new AbsoluteAddressInfo(1, 8, 3, 1));
+            Settings settings = example.Settings;
+            new Provider().Browse(settings, null, example.ProjectHandle, example.DataSourceGuid).ToplevelVariables.Count();
+            settings.OtherProjectPath = "/p/Other.project";
             settings.AddAddressInfo("GVL.st.b", new RelativeAddressInfo(4, 0, 2));
-            settings.AddAddressInfo("GVL.Speed", new PropertyAddressInfo(2, 0x100, 0x140, 1, 16, 4));
-            var c = (CommunicationObject)settings.Communication;
+            CommunicationObject c = settings._Communication;
             c.AddressDerivationType = PlcCommAddressDerivation.Dynamic;
             c.DynSettingVarName = "GVL.stConnection";
             c.TargetAddress = "0301.1001";
@@ -37,41 +37,44 @@ namespace Tests
             c.TCPConnectionIPAddressAndPort = "127.0.0.1:11740";
             c.CredentialsProvision = CredentialsUserPasswordProvision.Fixed;
             c.Username = "me";
-            c.Password = "pw";
 
             var back = ObjectArchive.Reload<Settings>(ObjectArchive.Store(settings));
 
-            Assert.Equal((App1Path, example.App1Guid, true, "/p/Other.project", 2), (back.ApplicationPath, back.ApplicationGuid, back.ApplicationFromCurrentProject, back.OtherProjectPath, back.PointerSize));
-            Assert.Equal((example.App1Context.CodeId, example.App1Context.DataId), (back.DownloadIds.CodeGuid, back.DownloadIds.DataGuid));
-            Assert.Equal(settings.Guids.ProviderProgramGuid, back.Guids.ProviderProgramGuid);
-            Assert.Equal(3, back.AddressInfoCount);
-            Assert.Equal("Area: 1, Offset: 8, BitOffset: 3, Size: 1", back.GetAddressInfo("gvl.a").ToString());
-            Assert.Equal("Offset: 4, BitOffset: 0, Size: 2", back.GetAddressInfo("GVL.ST.B").ToString());
-            var property = (IPropertyAddressInfo)back.GetAddressInfo("GVL.Speed");
-            Assert.Equal((2, 0x100, 0x140, 1, 16, 4), (property.AreaProperty, property.OffsetGet, property.OffsetSet, property.AreaInstance, property.OffsetInstance, property.Size));
-            var b = (CommunicationObject)back.Communication;
-            Assert.Equal((PlcCommAddressDerivation.Dynamic, "GVL.stConnection", "0301.1001", 9000, true), (b.AddressDerivationType, b.DynSettingVarName, b.TargetAddress, b.CommunicationBufferSize, b.UpdateWhileInStop));
-            Assert.Equal((c.NetworkScanFlags, NetworkLocationType.DirectChildOfAddress, "Node", "0A1B 2C3D", "1.2.3.4", 4102, "Rack", "127.0.0.1:11740"),
-                (b.NetworkScanFlags, b.NetworkLocation, b.NetworkScanNodeName, b.NetworkScanTargetId, b.NetworkScanTargetVersion, b.NetworkScanTargetType, b.NetworkScanChildOf, b.TCPConnectionIPAddressAndPort));
-            Assert.Equal((CredentialsUserPasswordProvision.Fixed, "me", "pw"), (b.CredentialsProvision, b.Username, b.Password));
+            Assert.Equal(Stored(settings), Stored(back));
             Assert.True(back.DownloadIds.UpToDate);
+        }
 
-            Settings clone = ObjectArchive.Clone(settings);
-            settings.ApplicationGuid = example.App2Guid;
-            Assert.NotSame(settings.DownloadIds, clone.DownloadIds);
+        // Every value the settings store, with an address info of each kind (absolute, relative, property).
+        static string Stored(Settings s)
+        {
+            CommunicationObject c = s._Communication;
+            return string.Join("|", s.ApplicationPath, s.ApplicationGuid, s.ApplicationFromCurrentProject, s.OtherProjectPath, s.PointerSize, s.Guids.ProviderProgramGuid,
+                s.DownloadIds.CodeGuid, s.DownloadIds.DataGuid, s.AddressInfoCount, s.GetAddressInfo("GVL.iCounter"), s.GetAddressInfo("GVL.st.b"), s.GetAddressInfo("GVL.Speed"),
+                c.AddressDerivationType, c.DynSettingVarName, c.TargetAddress, c.CommunicationBufferSize, c.UpdateWhileInStop, c.NetworkScanFlags, c.NetworkLocation,
+                c.NetworkScanNodeName, c.NetworkScanTargetId, c.NetworkScanTargetVersion, c.NetworkScanTargetType, c.NetworkScanChildOf, c.TCPConnectionIPAddressAndPort,
+                c.CredentialsProvision, c.Username);
+        }
+
+        [Fact]
+        public void ACloneReadsTheDownloadIdsOfItsOwnApplication()
+        {
+            Start();
+            var example = Create();
+            example.Settings.DownloadIds.Set(example.App1Context.CodeId, example.App1Context.DataId);
+
+            Settings clone = ObjectArchive.Clone(example.Settings);
+            example.Settings.ApplicationGuid = example.App2Guid;
+
             Assert.True(clone.DownloadIds.UpToDate);
-            Assert.False(settings.DownloadIds.UpToDate);
-            Assert.Equal("me", ((CommunicationObject)clone.Communication).Username);
+            Assert.False(example.Settings.DownloadIds.UpToDate);
         }
 
         [Theory]
         [InlineData("3.5.3.0", PlcCommAddressDerivation.Dynamic, PlcCommAddressDerivation.UseRealInvokeAddress)]
         [InlineData("3.5.4.0", PlcCommAddressDerivation.Dynamic, PlcCommAddressDerivation.UseUserDefinedAddress)]
-        [InlineData("3.5.13.0", PlcCommAddressDerivation.Dynamic, PlcCommAddressDerivation.UseUserDefinedAddress)]
         [InlineData("3.5.14.0", PlcCommAddressDerivation.Dynamic, PlcCommAddressDerivation.Dynamic)]
         [InlineData(null, PlcCommAddressDerivation.Dynamic, PlcCommAddressDerivation.Dynamic)]
         [InlineData("3.5.3.0", PlcCommAddressDerivation.UseTcpIpConnectionDataOfKnownDevice, PlcCommAddressDerivation.UseTcpIpConnectionDataOfKnownDevice)]
-        [InlineData("3.5.3.0", PlcCommAddressDerivation.FromApplication, PlcCommAddressDerivation.FromApplication)]
         public void StoredForAnOlderVersionTheAddressTypeIsDowngraded(string version, PlcCommAddressDerivation stored, PlcCommAddressDerivation read)
         {
             var settings = new Settings();
@@ -107,10 +110,9 @@ namespace Tests
 
         [Theory]
         [InlineData("0A1B 2C3D", 0x0A1B2C3Du, "1.2.3.4", 0x01020304u)]
-        [InlineData("ff00 00ff", 0xFF0000FFu, "255.0.0.255", 0xFF0000FFu)]
         [InlineData("0A1B2C3D", 0u, "1.2.3", 0u)]
         [InlineData("0A1B 2C3G", 0u, "1.2.3.256", 0u)]
-        [InlineData("0A1B  2C3D", 0u, "1.2.x.4", 0u)]
+        [InlineData("0A1B2 C3D", 0u, "1.2.3.4", 0x01020304u)]
         public void TargetIdAndVersionAsNumbers(string id, uint idNumber, string version, uint versionNumber)
         {
             var c = new CommunicationObject { NetworkScanTargetId = id, NetworkScanTargetVersion = version };

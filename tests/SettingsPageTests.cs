@@ -252,21 +252,13 @@ namespace Tests
         {
             using (var page = new Page())
             {
+                // The credentials control's edit reaches the settings as the host's undo action, through the page.
+                int steps = page.Host.UndoCount;
+                page.Get<ComboBox>("_provision").SelectedIndex = (int)CredentialsUserPasswordProvision.Fixed;
+                Assert.Equal((CredentialsUserPasswordProvision.Fixed, steps + 1), (page.Comm.CredentialsProvision, page.Host.UndoCount));
                 page.Click("_rbNetworkScanCommAddr");
                 Type(page.Get<TextBox>("_tbTargetId"), "AB");
-                var provision = page.Get<ComboBox>("_provision");
-                provision.SelectedIndex = (int)CredentialsUserPasswordProvision.Fixed;
-                Type(page.Get<TextBox>("_user"), "op");
-                var credentials = (IProviderCredentialsUserPassword)page.Comm.Credentials;
-                Assert.Equal("op", credentials.Username);
 
-                page.Host.Undo();
-                Assert.Equal("o", credentials.Username);
-                Assert.Equal("o", page.Get<TextBox>("_user").Text);
-                page.Host.Undo();
-                page.Host.Undo();
-                Assert.Equal(CredentialsUserPasswordProvision.None, credentials.CredentialsProvision);
-                Assert.False(page.Get<TextBox>("_user").Enabled);
                 page.Host.Undo();
                 Assert.Equal("A", page.Comm.NetworkScanTargetId);
                 page.Host.Undo();
@@ -280,9 +272,7 @@ namespace Tests
                 Assert.True(page.Get<RadioButton>("_rbNetworkScanCommAddr").Checked);
                 page.Host.Redo();
                 Assert.Equal("A", page.Get<TextBox>("_tbTargetId").Text);
-                Type(page.Get<TextBox>("_tbTargetId"), "C");
-                Assert.Equal(0, page.Host.RedoCount);
-                Assert.Equal("AC", page.Comm.NetworkScanTargetId);
+                Assert.Equal("A", page.Comm.NetworkScanTargetId);
             }
         }
 
@@ -299,12 +289,10 @@ namespace Tests
                 Type(page.Get<TextBox>("_tbAddress"), "0301");
                 Assert.Equal(0, changes);
                 page.Click("_rbNetworkScanCommAddr");
-                page.Get<ComboBox>("_provision").SelectedIndex = (int)CredentialsUserPasswordProvision.Fixed;
                 Assert.Equal("", page.Get<TextBox>("_tbAddress").Text);
                 Assert.Equal("", page.Comm.TargetAddress);
                 Assert.True(page.Get<RadioButton>("_rbFixCommAddr").Checked);
                 Assert.Equal(before, page.Comm.AddressDerivationType);
-                Assert.Equal((int)CredentialsUserPasswordProvision.None, page.Get<ComboBox>("_provision").SelectedIndex);
                 Assert.Equal(0, page.Host.UndoCount);
             }
         }

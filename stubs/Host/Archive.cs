@@ -250,7 +250,7 @@ namespace PELTELOR.ElreVia.Core.Objects
 
         const string Magic = "HOST-ARCHIVE";
 
-        public static void Save(ArchivedObject archived, Stream stream)
+        static void Save(ArchivedObject archived, Stream stream)
         {
             using (var w = new BinaryWriter(stream, Encoding.UTF8, true))
             {
@@ -259,7 +259,7 @@ namespace PELTELOR.ElreVia.Core.Objects
             }
         }
 
-        public static ArchivedObject Load(Stream stream)
+        static ArchivedObject Load(Stream stream)
         {
             using (var r = new BinaryReader(stream, Encoding.UTF8, true))
             {
@@ -426,13 +426,5 @@ namespace PELTELOR.ElreVia.Core.Objects
                 return System.Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
             }
         }
-    }
-
-    // The archive reader the plug-in can ask the component model for: Initialize with a stream, then ReadObject.
-    public class ArchiveReader : IArchiveReader
-    {
-        Stream _stream;
-        public void Initialize(Stream stream) { _stream = stream ?? throw new ArgumentNullException("stream"); }
-        public GenericObject2 ReadObject() => ObjectArchive.Read(ObjectArchive.Load(_stream ?? throw new InvalidOperationException("Not initialized")));
     }
 }

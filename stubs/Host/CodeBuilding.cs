@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using PELTELOR.ElreVia.Compiler;
 using PELTELOR.ElreVia.Core.LanguageModel;
 
@@ -44,7 +45,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
     public enum ExpressionKind
     {
-        Variable, Literal, Operator, CompoAccess, Index, Call, Deref, Unary, Binary, Parenthesis,
+        Variable, Literal, Operator, CompoAccess, Index, Deref, Parenthesis,
         Assignment, StructureInitialisation, ArrayInitialisation, Pragma, AssignmentStatement
     }
 
@@ -80,10 +81,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
                 case ExpressionKind.Operator: return Text + "(" + Join(0) + ")";
                 case ExpressionKind.CompoAccess: return Child(0) + "." + Child(1);
                 case ExpressionKind.Index: return Child(0) + "[" + Join(1) + "]";
-                case ExpressionKind.Call: return Child(0) + "(" + Join(1) + ")";
                 case ExpressionKind.Deref: return Child(0) + "^";
-                case ExpressionKind.Unary: return Text == "NOT" ? "NOT " + Child(0) : Text + Child(0);
-                case ExpressionKind.Binary: return Child(0) + " " + Text + " " + Child(1);
                 case ExpressionKind.Parenthesis: return "(" + Child(0) + ")";
                 case ExpressionKind.Assignment: return Child(0) + " " + (Text ?? ":=") + " " + Child(1);
                 case ExpressionKind.StructureInitialisation: return "(" + Join(0) + ")";
@@ -155,7 +153,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
             return Node(ExpressionKind.Operator, "ADR", Checked(operand, "operand"));
         }
 
-        public IExpression ParseExpression(string expression, bool bAllowAssignment) => new IecParser(expression).Parse(bAllowAssignment);
+        // The plug-in parses variable access paths only, which are never assignments.
+        public IExpression ParseExpression(string expression, bool bAllowAssignment) => new AccessPathParser(expression).Parse();
 
         public ICompoAccessExpression CreateCompoAccessExpression(ISourcePosition pos, IVariableExpression compo, IVariableExpression component)
             => Node(ExpressionKind.CompoAccess, null, Checked(compo, "compo"), Checked(component, "component"));
@@ -164,204 +163,63 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         public ILiteralExpression CreateLiteralExpression(ISourcePosition pos, bool value) => Node(ExpressionKind.Literal, value ? "TRUE" : "FALSE");
         public ILiteralExpression CreateLiteralExpression(ISourcePosition pos, string value) => CreateLiteralExpression(pos, value, TypeClass.STRING);
 
-        // STRING and WSTRING values are quoted; the text of another type is written as a typed literal (INT#5).
+        // The plug-in gives STRING and WSTRING values only: quoted, a WSTRING in double quotes.
         public ILiteralExpression CreateLiteralExpression(ISourcePosition pos, string value, TypeClass typeClass)
-        {
-            if (typeClass == TypeClass.STRING || typeClass == TypeClass.WSTRING)
-                return Node(ExpressionKind.Literal, Quote(value, typeClass == TypeClass.WSTRING ? '"' : '\''));
-            if (string.IsNullOrWhiteSpace(value))
-                throw new ArgumentException("A " + typeClass + " literal needs a value", "value");
-            return Node(ExpressionKind.Literal, typeClass + "#" + value.Trim());
-        }
+            => Node(ExpressionKind.Literal, Quote(value, typeClass == TypeClass.WSTRING ? '"' : '\''));
     }
 
     /// <summary>
-    /// Parses IEC 61131-3 expressions into the builder's tree: literals (numbers with base and type
-    /// prefixes, TRUE/FALSE, strings, wide strings), variables with component access, indexes,
-    /// dereference and calls (ADR(x) becomes an operator node), unary and binary operators by IEC
-    /// precedence, parentheses, and with bAllowAssignment one assignment "a := b".
+    /// Parses a variable access path into the builder's tree: names joined by '.', each one may be
+    /// indexed by integers or names ([2], [i, -1]) or dereferenced (^). Anything else is a FormatException.
     /// </summary>
-    class IecParser
+    class AccessPathParser
     {
-        static readonly string[][] s_levels =
-        {
-            new[] { "OR" }, new[] { "XOR" }, new[] { "AND", "&" }, new[] { "=", "<>" },
-            new[] { "<", ">", "<=", ">=" }, new[] { "+", "-" }, new[] { "*", "/", "MOD" },
-        };
-
         readonly string _text;
-        readonly List<string> _tokens = new List<string>();
+        readonly string[] _tokens;
         int _pos;
 
-        public IecParser(string text)
+        public AccessPathParser(string text)
         {
             _text = text ?? string.Empty;
-            Tokenize();
+            _tokens = Regex.Matches(_text, @"[\p{L}_][\p{L}\p{Nd}_]*|-?\d+|\S").Cast<Match>().Select(m => m.Value).ToArray();
         }
 
-        public IExpression Parse(bool allowAssignment)
+        public IExpression Parse()
         {
-            if (_tokens.Count == 0)
-                throw Error("an empty expression");
-            IExpression e = Expression(0);
-            if (allowAssignment && Accept(":="))
-                e = LanguageModelBuilder.Node(ExpressionKind.Assignment, ":=", e, Expression(0));
-            if (_pos < _tokens.Count)
-                throw Error("'" + _tokens[_pos] + "' after the expression");
-            return e;
-        }
-
-        FormatException Error(string what) => new FormatException("Not an IEC expression: \"" + _text + "\" (" + what + ")");
-
-        string Peek => _pos < _tokens.Count ? _tokens[_pos] : null;
-
-        bool Accept(string token)
-        {
-            if (Peek == null || !string.Equals(Peek, token, StringComparison.OrdinalIgnoreCase))
-                return false;
-            _pos++;
-            return true;
-        }
-
-        void Expect(string token)
-        {
-            if (!Accept(token))
-                throw Error("'" + token + "' expected" + (Peek == null ? " at the end" : " before '" + Peek + "'"));
-        }
-
-        IExpression Expression(int level)
-        {
-            if (level == s_levels.Length)
-                return Unary();
-            IExpression left = Expression(level + 1);
-            for (string op; (op = s_levels[level].FirstOrDefault(Accept)) != null;)
-                left = LanguageModelBuilder.Node(ExpressionKind.Binary, op, left, Expression(level + 1));
-            return left;
-        }
-
-        IExpression Unary()
-        {
-            if (Accept("NOT"))
-                return LanguageModelBuilder.Node(ExpressionKind.Unary, "NOT", Unary());
-            if (Accept("-"))
-                return LanguageModelBuilder.Node(ExpressionKind.Unary, "-", Unary());
-            IExpression e = Postfix();
-            while (Accept("**"))
-                e = LanguageModelBuilder.Node(ExpressionKind.Binary, "**", e, Postfix());
-            return e;
-        }
-
-        IExpression Postfix()
-        {
-            IExpression e = Primary();
-            while (!(e is IecExpression literal && literal.Kind == ExpressionKind.Literal))
+            IExpression e = Name();
+            while (_pos < _tokens.Length)
             {
                 if (Accept("."))
-                    e = LanguageModelBuilder.Node(ExpressionKind.CompoAccess, null, e, Identifier());
+                    e = LanguageModelBuilder.Node(ExpressionKind.CompoAccess, null, e, Name());
                 else if (Accept("^"))
                     e = LanguageModelBuilder.Node(ExpressionKind.Deref, null, e);
                 else if (Accept("["))
-                    e = LanguageModelBuilder.Node(ExpressionKind.Index, null, new[] { e }.Concat(List("]", false)).ToArray());
-                else if (Accept("("))
                 {
-                    IExpression[] args = List(")", true);
-                    bool adr = e is IecExpression v && v.Kind == ExpressionKind.Variable && string.Equals(v.Text, "ADR", StringComparison.OrdinalIgnoreCase);
-                    if (adr && args.Length != 1)
-                        throw Error("ADR takes one operand");
-                    e = adr ? LanguageModelBuilder.Node(ExpressionKind.Operator, "ADR", args)
-                        : LanguageModelBuilder.Node(ExpressionKind.Call, null, new[] { e }.Concat(args).ToArray());
+                    var items = new List<IExpression> { e };
+                    do
+                        items.Add(Accept(IsNumber) is string number ? LanguageModelBuilder.Node(ExpressionKind.Literal, number) : Name());
+                    while (Accept(","));
+                    if (!Accept("]"))
+                        throw Error("']' expected");
+                    e = LanguageModelBuilder.Node(ExpressionKind.Index, null, items.ToArray());
                 }
                 else
-                    return e;
+                    throw Error("'" + _tokens[_pos] + "' in the path");
             }
             return e;
         }
 
-        // Items up to the closing token; call arguments may be named (x := 1) or outputs (y => v).
-        IExpression[] List(string close, bool named)
-        {
-            var items = new List<IExpression>();
-            if (Accept(close))
-                return items.ToArray();
-            do
-            {
-                IExpression item = Expression(0);
-                string op = named ? new[] { ":=", "=>" }.FirstOrDefault(Accept) : null;
-                items.Add(op == null ? item : LanguageModelBuilder.Node(ExpressionKind.Assignment, op, item, Expression(0)));
-            } while (Accept(","));
-            Expect(close);
-            return items.ToArray();
-        }
+        FormatException Error(string what) => new FormatException("Not a variable access path: \"" + _text + "\" (" + what + ")");
 
-        IExpression Identifier()
-        {
-            string t = Peek;
-            if (t == null || !IsIdentifier(t))
-                throw Error("a name expected" + (t == null ? " at the end" : " before '" + t + "'"));
-            _pos++;
-            return LanguageModelBuilder.Node(ExpressionKind.Variable, t);
-        }
+        string Accept(Func<string, bool> kind) => _pos < _tokens.Length && kind(_tokens[_pos]) ? _tokens[_pos++] : null;
 
-        IExpression Primary()
-        {
-            string t = Peek ?? throw Error("an operand expected at the end");
-            if (Accept("("))
-            {
-                IExpression inner = Expression(0);
-                Expect(")");
-                return LanguageModelBuilder.Node(ExpressionKind.Parenthesis, null, inner);
-            }
-            bool boolean = string.Equals(t, "TRUE", StringComparison.OrdinalIgnoreCase) || string.Equals(t, "FALSE", StringComparison.OrdinalIgnoreCase);
-            if (boolean || char.IsDigit(t[0]) || t[0] == '\'' || t[0] == '"' || t.Contains('#'))
-            {
-                _pos++;
-                return LanguageModelBuilder.Node(ExpressionKind.Literal, boolean ? t.ToUpperInvariant() : t);
-            }
-            return Identifier();
-        }
+        bool Accept(string token) => Accept(t => t == token) != null;
 
-        static readonly HashSet<string> s_keywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "AND", "OR", "XOR", "NOT", "MOD" };
+        IExpression Name() => LanguageModelBuilder.Node(ExpressionKind.Variable, Accept(IsName) ?? throw Error("a name expected"));
 
-        static bool IsIdentifier(string t) => (char.IsLetter(t[0]) || t[0] == '_') && !t.Contains('#') && !s_keywords.Contains(t);
+        static bool IsName(string t) => char.IsLetter(t[0]) || t[0] == '_';
 
-        void Tokenize()
-        {
-            string s = _text;
-            for (int i = 0; i < s.Length;)
-            {
-                char c = s[i];
-                int start = i;
-                if (char.IsWhiteSpace(c)) { i++; continue; }
-                if (c == '\'' || c == '"')
-                {
-                    for (i++; i < s.Length && s[i] != c; i++)
-                        if (s[i] == '$') i++;
-                    if (i >= s.Length)
-                        throw Error("an unterminated string");
-                    i++;
-                }
-                else if (char.IsLetterOrDigit(c) || c == '_')
-                {
-                    // Names, keywords and numbers; '#' joins base or type prefixes (16#FF, INT#5, T#1s),
-                    // a '.' between digits makes a real, a sign after an exponent belongs to it.
-                    while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '#'
-                        || s[i] == '.' && char.IsDigit(c) && i + 1 < s.Length && char.IsDigit(s[i + 1])
-                        || (s[i] == '+' || s[i] == '-') && char.IsDigit(c) && (s[i - 1] == 'e' || s[i - 1] == 'E') && !s.Substring(start, i - start).Contains('#')))
-                        i++;
-                    string word = s.Substring(start, i - start);
-                    _tokens.Add(s_keywords.Contains(word) ? word.ToUpperInvariant() : word);
-                    continue;
-                }
-                else
-                {
-                    string two = i + 1 < s.Length ? s.Substring(i, 2) : null;
-                    i += two == ":=" || two == "=>" || two == "<=" || two == ">=" || two == "<>" || two == "**" ? 2 : 1;
-                    if (i - start == 1 && "+-*/=<>()[].,^&".IndexOf(c) < 0)
-                        throw Error("the character '" + c + "'");
-                }
-                _tokens.Add(s.Substring(start, i - start));
-            }
-        }
+        static bool IsNumber(string t) => char.IsDigit(t[t.Length - 1]) && !IsName(t);
     }
 }
 
@@ -377,21 +235,14 @@ namespace PELTELOR.ElreVia.LanguageModelUtilities
         IExpression Dup(IExpression expression);
     }
 
-    // Builds through the builder it is initialized with, for the object (project handle, guid) it was given.
+    // Builds through the builder it is initialized with (the object it is given doesn't change what is built).
     public class LanguageModelBuilderHelper : ILanguageModelBuilderHelper
     {
-        public ILanguageModelBuilder6 Builder { get; private set; }
-        public int ProjectHandle { get; private set; } = -1;
-        public Guid ObjectGuid { get; private set; }
+        ILanguageModelBuilder6 _builder;
 
-        public void Initialize(ILanguageModelBuilder6 lmb, int projectHandle, Guid objectGuid)
-        {
-            Builder = lmb ?? throw new ArgumentNullException("lmb");
-            ProjectHandle = projectHandle;
-            ObjectGuid = objectGuid;
-        }
+        public void Initialize(ILanguageModelBuilder6 lmb, int projectHandle, Guid objectGuid) => _builder = lmb ?? throw new ArgumentNullException("lmb");
 
-        ILanguageModelBuilder6 B => Builder ?? throw new InvalidOperationException("The builder helper is not initialized");
+        ILanguageModelBuilder6 B => _builder ?? throw new InvalidOperationException("The builder helper is not initialized");
         IVariableExpression V(string name) => B.CreateVariableExpression(null, name);
 
         public IExpression Var(string name) => V(name);

@@ -17,8 +17,7 @@ namespace PELTELOR.ElreVia.Core.Components
     [AttributeUsage(AttributeTargets.Class)]
     public class SystemInterfaceAttribute : Attribute
     {
-        public SystemInterfaceAttribute(string name) { Name = name; }
-        public string Name { get; }
+        public SystemInterfaceAttribute(string name) { }
     }
 
     public interface ISystemInstanceRequiresInitialization
@@ -99,7 +98,7 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
         readonly object _lock = new object();
         readonly Dictionary<Type, object> _shared = new Dictionary<Type, object>();
 
-        public Profile ActiveProfile { get; set; } = new Profile();
+        public Profile ActiveProfile { get; } = new Profile();
 
         IEnumerable<Type> GetImplementations(Type service) => s_ownTypes.Where(service.IsAssignableFrom);
 

@@ -11,15 +11,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 {
     public interface ITreeTableNode
     {
-        bool HasChildren { get; }
         int ChildCount { get; }
-        ITreeTableNode Parent { get; }
         ITreeTableNode GetChild(int nIndex);
-        int GetIndex(ITreeTableNode node);
         object GetValue(int nColumnIndex);
-        void SetValue(int nColumnIndex, object value);
-        bool IsEditable(int nColumnIndex);
-        void SwapChildren(int nIndex1, int nIndex2);
     }
 
     public interface ITreeTableViewRenderer
@@ -50,28 +44,19 @@ namespace PELTELOR.ElreVia.Controls.Controls
         public static IconTextBoxTreeTableViewEditor TextBox { get; } = new IconTextBoxTreeTableViewEditor();
     }
 
+    // The view shows the first column only, by its renderer.
     public class TreeTableColumn
     {
-        public string Caption { get; set; }
-        public HorizontalAlignment Alignment { get; set; }
         public ITreeTableViewRenderer Renderer { get; set; }
-        public ITreeTableViewEditor Editor { get; set; }
-        public bool Editable { get; set; }
     }
 
     // Invisible root whose children are the model's root nodes.
     public class TreeTableSentinelNode : ITreeTableNode
     {
         internal readonly List<ITreeTableNode> Roots = new List<ITreeTableNode>();
-        public bool HasChildren => Roots.Count > 0;
         public int ChildCount => Roots.Count;
-        public ITreeTableNode Parent => null;
         public ITreeTableNode GetChild(int nIndex) => Roots[nIndex];
-        public int GetIndex(ITreeTableNode node) => Roots.IndexOf(node);
         public object GetValue(int nColumnIndex) => null;
-        public void SetValue(int nColumnIndex, object value) { }
-        public bool IsEditable(int nColumnIndex) => false;
-        public void SwapChildren(int nIndex1, int nIndex2) { var n = Roots[nIndex1]; Roots[nIndex1] = Roots[nIndex2]; Roots[nIndex2] = n; }
     }
 
     public class TreeTableModel
@@ -81,7 +66,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
         public event EventHandler Changed;
 
         public void AddColumn(string caption, HorizontalAlignment alignment, ITreeTableViewRenderer renderer, ITreeTableViewEditor editor, bool editable)
-            => Columns.Add(new TreeTableColumn { Caption = caption, Alignment = alignment, Renderer = renderer, Editor = editor, Editable = editable });
+            => Columns.Add(new TreeTableColumn { Renderer = renderer });
 
         public void ClearRootNodes() { Sentinel.Roots.Clear(); Changed?.Invoke(this, EventArgs.Empty); }
         public void AddRootNode(ITreeTableNode node) { Sentinel.Roots.Add(node); Changed?.Invoke(this, EventArgs.Empty); }
@@ -142,26 +127,27 @@ namespace PELTELOR.ElreVia.Controls.Controls
         public event EventHandler SelectionChanged;
         internal void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
 
-        public bool AllowColumnReorder { get; set; }
-        public bool AutoRestoreSelection { get; set; }
-        public bool DoNotShrinkColumnsAutomatically { get; set; }
-        public bool ForceFocusOnClick { get; set; }
-        public bool GridLines { get; set; }
-        public bool ImmediateEdit { get; set; }
-        public bool KeepColumnWidthsAdjusted { get; set; }
-        public bool MultiSelect { get; set; }
-        public bool NoSearchStrings { get; set; }
-        public bool OnlyWhenFocused { get; set; }
-        public bool OpenEditOnDblClk { get; set; }
-        public bool ReadOnly { get; set; }
-        public bool Scrollable { get => Tree.Scrollable; set => Tree.Scrollable = value; }
-        public bool ShowLines { get => Tree.ShowLines; set => Tree.ShowLines = value; }
-        public bool ShowPlusMinus { get => Tree.ShowPlusMinus; set => Tree.ShowPlusMinus = value; }
-        public bool ShowRootLines { get => Tree.ShowRootLines; set => Tree.ShowRootLines = value; }
-        public bool ToggleOnDblClk { get; set; }
-        public int Indent { get => Tree.Indent; set => Tree.Indent = value; }
-        public new BorderStyle BorderStyle { get => Tree.BorderStyle; set => Tree.BorderStyle = value; }
-        public ColumnHeaderStyle HeaderStyle { get; set; }
+        // The page sets these; the ones a TreeView has go to it, the others have no effect here.
+        public bool AllowColumnReorder { set { } }
+        public bool AutoRestoreSelection { set { } }
+        public bool DoNotShrinkColumnsAutomatically { set { } }
+        public bool ForceFocusOnClick { set { } }
+        public bool GridLines { set { } }
+        public bool ImmediateEdit { set { } }
+        public bool KeepColumnWidthsAdjusted { set { } }
+        public bool MultiSelect { set { } }
+        public bool NoSearchStrings { set { } }
+        public bool OnlyWhenFocused { set { } }
+        public bool OpenEditOnDblClk { set { } }
+        public bool ReadOnly { set { } }
+        public bool Scrollable { set => Tree.Scrollable = value; }
+        public bool ShowLines { set => Tree.ShowLines = value; }
+        public bool ShowPlusMinus { set => Tree.ShowPlusMinus = value; }
+        public bool ShowRootLines { set => Tree.ShowRootLines = value; }
+        public bool ToggleOnDblClk { set { } }
+        public int Indent { set => Tree.Indent = value; }
+        public new BorderStyle BorderStyle { set => Tree.BorderStyle = value; }
+        public ColumnHeaderStyle HeaderStyle { set { } }
 
         public AbstractTreeTableModel Model
         {

@@ -11,8 +11,7 @@ namespace PELTELOR.ElreVia.Core
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property)]
     public class StorageVersionAttribute : Attribute
     {
-        public StorageVersionAttribute(string version) { Version = new Version(version); }
-        public Version Version { get; }
+        public StorageVersionAttribute(string version) { }
     }
 
     [Flags]
@@ -50,14 +49,11 @@ namespace PELTELOR.ElreVia.Core
         public string Path { get; set; }
         public bool IsOpen { get; set; } = true;
         public ProjectAttributes[] Attributes { get; set; } = new ProjectAttributes[0];
-        public int OpenCount { get; set; }
-        public int CloseCount { get; set; }
         internal EngineProjects Owner { get; set; }
         // Closing drops the project's objects; OpenProject of its file loads them again under this handle.
         public void Close()
         {
             IsOpen = false;
-            CloseCount++;
             Owner?.Unload(this);
         }
     }
@@ -66,7 +62,6 @@ namespace PELTELOR.ElreVia.Core
     {
         readonly List<Project> _projects = new List<Project>();
         public IProject PrimaryProject { get; set; }
-        public IList<Project> All => _projects;
 
         public Project CreateProject(string path = null)
         {
@@ -78,10 +73,9 @@ namespace PELTELOR.ElreVia.Core
         static ObjectManager Objects => ComponentModel.ComponentModel.Singleton.Shared<IObjectManager>() as ObjectManager;
 
         // Writes the project's object tree to its file (the stand-in's own format).
-        public void SaveProject(IProject project, string path = null)
+        public void SaveProject(IProject project)
         {
             var p = (Project)project;
-            p.Path = path ?? p.Path;
             using (var s = File.Create(p.Path))
                 Objects.SaveObjects(p.Handle, s);
         }
@@ -126,7 +120,6 @@ namespace PELTELOR.ElreVia.Core
                     _projects.Add(p);
             }
             p.IsOpen = true;
-            p.OpenCount++;
             p.Attributes = attributes ?? new ProjectAttributes[0];
             return p;
         }

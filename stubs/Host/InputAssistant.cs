@@ -50,24 +50,24 @@ namespace PELTELOR.ElreVia.InputAssistant
             IInputAssistantCategory initialCategory, object context, int projectHandle, Guid objectGuid, IWin32Window owner);
     }
 
+    // The dialog shows neither the category's name nor its flags, so they are not kept.
     public class VariablesInputAssistantCategory : IVariablesInputAssistantCategory, IInputAssistantCategory2
     {
-        public string Name { get; set; }
+        public string Name { set { } }
         public AcceptVariableEventHandler CallbackVariable { get; set; }
         public TypeClass[] typeClasses { get; set; } = new TypeClass[0];
-        public CategoryFlags Flags { get; set; }
-        public void SetFlag(CategoryFlags flag, bool value) => Flags = value ? Flags | flag : Flags & ~flag;
+        public void SetFlag(CategoryFlags flag, bool value) { }
     }
 
+    // A variable: selectable, without icon or sub-items.
     public class InputAssistantItem : IInputAssistantItem2
     {
         public InputAssistantItem(string name, string comment = null) { Name = name; Comment = comment; }
-        public bool Selectable { get; set; } = true;
-        public Icon Icon { get; set; }
+        public bool Selectable => true;
+        public Icon Icon => null;
         public string Name { get; }
         public string Comment { get; }
-        public List<IInputAssistantItem> Children { get; } = new List<IInputAssistantItem>();
-        public IInputAssistantItem[] GetItems() => Children.ToArray();
+        public IInputAssistantItem[] GetItems() => new IInputAssistantItem[0];
     }
 
     // Lists "GVL.var" of the global variable lists and programs of the application at or above the object, filtered by the categories.
@@ -187,9 +187,8 @@ namespace PELTELOR.ElreVia.IECTextEditor
             if (menu.Items.Count > 0)
                 menu.Show(_textBox, new Point(0, _textBox.Height));
         }
-        public TextBox TextBox => _textBox;
         public bool AcceptsTab { set => _textBox.AcceptsTab = value; }
-        public ISuppressStandardControlHandling SupppressStandardControlHandling { get; set; }
+        public ISuppressStandardControlHandling SupppressStandardControlHandling { set { } }
         public IInputAssistantCategory[] InputAssistantCategories { get; set; }
         public IntelliSenseItemsHandler IntelliSenseItemsCallback { get; private set; }
         public void SetIntelliSenseItemsCallback(IntelliSenseItemsHandler callback) => IntelliSenseItemsCallback = callback;

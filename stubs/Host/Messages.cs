@@ -62,17 +62,15 @@ namespace PELTELOR.ElreVia.Core.Messages
 
     public class RecordedError
     {
-        public RecordedError(string message, string key, Exception exception) { Message = message; Key = key; Exception = exception; }
+        public RecordedError(string message, string key) { Message = message; Key = key; }
         public string Message { get; }
         public string Key { get; }
-        public Exception Exception { get; }
     }
 
     public class RecordingMessageService : IMessageServiceWithKeys
     {
         public List<RecordedError> Errors { get; } = new List<RecordedError>();
         public void Error(string message, string key) => Error(message, key, null);
-        public void Error(string message, string key, Exception exception) { lock (Errors) Errors.Add(new RecordedError(message, key, exception)); }
-        public void Clear() { lock (Errors) Errors.Clear(); }
+        public void Error(string message, string key, Exception exception) { lock (Errors) Errors.Add(new RecordedError(message, key)); }
     }
 }

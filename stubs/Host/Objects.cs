@@ -156,14 +156,10 @@ namespace PELTELOR.ElreVia.Core.Objects
         public List<IMetaObject> SetObjectCalls { get; } = new List<IMetaObject>();
 
         public Guid AddObject(int projectHandle, Guid parentGuid, string name, object obj, params IObjectProperty[] properties)
-            => AddObject(projectHandle, parentGuid, Guid.NewGuid(), name, obj, properties);
-
-        public Guid AddObject(int projectHandle, Guid parentGuid, Guid objectGuid, string name, object obj, params IObjectProperty[] properties)
         {
+            Guid objectGuid = Guid.NewGuid();
             if (!_projects.TryGetValue(projectHandle, out var objects))
                 _projects[projectHandle] = objects = new Dictionary<Guid, Entry>();
-            if (objects.ContainsKey(objectGuid))
-                throw new ArgumentException("Object exists already: " + objectGuid);
             if (parentGuid != Guid.Empty)
                 Get(projectHandle, parentGuid).Children.Add(objectGuid);
             objects[objectGuid] = new Entry { Guid = objectGuid, Parent = parentGuid, Name = name, Object = obj, Properties = properties ?? new IObjectProperty[0] };
@@ -201,13 +197,6 @@ namespace PELTELOR.ElreVia.Core.Objects
         }
 
         public void UnloadObjects(int projectHandle) => _projects.Remove(projectHandle);
-
-        public void RenameObject(int projectHandle, Guid objectGuid, string name)
-        {
-            Entry e = Get(projectHandle, objectGuid);
-            e.Name = name;
-            Attach(projectHandle, e);
-        }
 
         // A read-only object can't be got for modification.
         public void SetReadOnly(int projectHandle, Guid objectGuid, bool readOnly) => Get(projectHandle, objectGuid).ReadOnly = readOnly;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Forms;
-using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Device;
 
 namespace PELTELOR.ElreVia.Core.Online
@@ -33,7 +32,7 @@ namespace PELTELOR.ElreVia.Core.Online
     public class TargetDescription : ITargetDescription
     {
         public string Address { get; set; }
-        public TargetIdent Ident { get; set; } = new TargetIdent();
+        public TargetIdent Ident { get; } = new TargetIdent();
         public string Name { get; set; }
     }
 
@@ -144,8 +143,7 @@ namespace PELTELOR.ElreVia.Core.TargetSettings
 
     public class AddOnInformation
     {
-        public AddOnInformation(Guid packageId, string packageName, Version minimumVersion) { PackageId = packageId; PackageName = packageName; MinimumVersion = minimumVersion; }
-        public Guid PackageId { get; }
+        public AddOnInformation(string packageName, Version minimumVersion) { PackageName = packageName; MinimumVersion = minimumVersion; }
         public string PackageName { get; }
         public Version MinimumVersion { get; }
     }
@@ -154,9 +152,6 @@ namespace PELTELOR.ElreVia.Core.TargetSettings
     {
         public string Path { get; set; }
         public object DefaultValue { get; set; }
-        public string Documentation { get; set; }
-        public string RtlCmpRequirements { get; set; }
-        public Version RequiredRtsVersion { get; set; }
         public AddOnInformation AddOn { get; set; }
 
         public bool GetBoolValue(ITargetSettings settings)
@@ -169,8 +164,6 @@ namespace PELTELOR.ElreVia.Core.TargetSettings
     public class HostTargetSettingsProvider : ITargetSettingsProvider
     {
         readonly Dictionary<string, TargetSetting> _settings = new Dictionary<string, TargetSetting>(StringComparer.OrdinalIgnoreCase);
-
-        public IEnumerable<TargetSetting> RegisteredSettings => _settings.Values;
 
         public void AddSetting(TargetSetting setting, string parentPath)
         {
@@ -189,10 +182,10 @@ namespace PELTELOR.ElreVia.Core.TargetSettings
         public TargetSettingsCollection Settings { get; } = new TargetSettingsCollection();
 
         public AddOnInformation CreateAddOnInformation(Guid packageId, string packageName, Version minimumVersion)
-            => new AddOnInformation(packageId, packageName, minimumVersion);
+            => new AddOnInformation(packageName, minimumVersion);
 
         public TargetSetting CreateSetting(string path, object defaultValue, string documentation, string rtlCmpRequirements, Version requiredRtsVersion, AddOnInformation addOn)
-            => new TargetSetting { Path = path, DefaultValue = defaultValue, Documentation = documentation, RtlCmpRequirements = rtlCmpRequirements, RequiredRtsVersion = requiredRtsVersion, AddOn = addOn };
+            => new TargetSetting { Path = path, DefaultValue = defaultValue, AddOn = addOn };
 
         // Creates the setting and registers it at once under parentPath with the shared settings provider.
         public IRegisteredTargetSetting CreateSetting(string path, object defaultValue, string documentation, string rtlCmpRequirements, Version requiredRtsVersion, string parentPath)
