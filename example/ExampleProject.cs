@@ -108,6 +108,7 @@ namespace Example
             Engine.Projects.PrimaryProject = other;
             var device = new PlcDevice { DeviceIdentification = Device2Ident };
             device.CommunicationSettings.Address = "0301.2002";
+            device.CommunicationSettings.ScanInformation = new ScanInformation { DeviceName = "Remote-Node", TargetID = "0000 0002", TargetType = "4096", TargetVersion = "3.5.18.0" };
             OtherDeviceGuid = Objects.AddObject(other.Handle, Guid.Empty, OtherDeviceName, device, new DeviceProperty(Device2Ident));
             Guid logic = Objects.AddObject(other.Handle, OtherDeviceGuid, "Plc Logic", new PlcLogic());
             OtherAppGuid = Objects.AddObject(other.Handle, logic, OtherAppName, new PlcApplication());

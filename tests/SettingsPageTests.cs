@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -108,32 +107,20 @@ namespace Tests
         [Fact]
         public void TypingAnotherProjectsFileRefillsTheTreeAndCopiesTheScanInfoOfItsDevice()
         {
-            string path = null;
-            Guid farApp = Guid.Empty;
-            using (var page = new Page(e =>
-            {
-                path = Path.Combine(e.Directory, "Far.project");
-                var far = ExampleProject.Engine.Projects.CreateProject(path);
-                var device = new PlcDevice();
-                device.CommunicationSettings.ScanInformation = new ScanInformation { DeviceName = "Far-Node", TargetID = "0000 0042", TargetType = "4102", TargetVersion = "3.5.16.0" };
-                Guid d = ExampleProject.Objects.AddObject(far.Handle, Guid.Empty, "Far", device);
-                farApp = ExampleProject.Objects.AddObject(far.Handle, ExampleProject.Objects.AddObject(far.Handle, d, "Plc Logic", new PlcLogic()), "FarApp", new PlcApplication());
-                ExampleProject.Engine.Projects.SaveProject(far);
-                far.Close();
-            }))
+            using (var page = new Page())
             {
                 page.Get<ComboBox>("_cbProviderType").SelectedIndex = 1;
                 Assert.False(page.Settings.ApplicationFromCurrentProject);
                 Assert.Empty(page.TreeTexts);
                 Assert.False(page.Get<RadioButton>("_rbAutomatic").Visible);
 
-                Type(page.Get<TextBox>("_tbChooseFile"), path);
-                Assert.Equal(path, page.Settings.OtherProjectPath);
-                Assert.Equal(new[] { "Far", "FarApp" }, page.TreeTexts);
-                Assert.Equal("Far.FarApp", page.Settings.ApplicationPath);
-                Assert.Equal(farApp, page.Settings.ApplicationGuid);
-                Assert.Equal("Far-Node", page.Comm.NetworkScanNodeName);
-                Assert.Equal("0000 0042", page.Comm.NetworkScanTargetId);
+                Type(page.Get<TextBox>("_tbChooseFile"), page.Example.OtherProjectPath);
+                Assert.Equal(page.Example.OtherProjectPath, page.Settings.OtherProjectPath);
+                Assert.Equal(new[] { ExampleProject.OtherDeviceName, ExampleProject.OtherAppName }, page.TreeTexts);
+                Assert.Equal(ExampleProject.OtherApplicationPath, page.Settings.ApplicationPath);
+                Assert.Equal(page.Example.OtherAppGuid, page.Settings.ApplicationGuid);
+                Assert.Equal("Remote-Node", page.Comm.NetworkScanNodeName);
+                Assert.Equal("0000 0002", page.Comm.NetworkScanTargetId);
                 Assert.Equal(PlcCommAddressDerivation.NetworkScan, page.Comm.AddressDerivationType);
                 Assert.True(page.Get<RadioButton>("_rbNetworkScanCommAddr").Checked);
             }
