@@ -388,11 +388,11 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         }
 
         // Stores the new context, raises BeforeCompile and, for a project with a file, writes the compile info file next to it.
-        public void Compile(int projectHandle, Guid applicationGuid, ICompileContext context, string compileInfoPath = null)
+        public void Compile(int projectHandle, Guid applicationGuid, ICompileContext context)
         {
             SetCompileContext(applicationGuid, context);
             BeforeCompile?.Invoke(this, new CompileEventArgs(applicationGuid));
-            compileInfoPath = compileInfoPath ?? CompileInfoPath(projectHandle, applicationGuid);
+            string compileInfoPath = CompileInfoPath(projectHandle, applicationGuid);
             if (compileInfoPath != null)
                 LanguageModelUtilities.LMPouSetPersistenceService.SaveToFile(context, compileInfoPath);
         }
