@@ -165,9 +165,10 @@ namespace Example
             });
             LanguageModel.Compile(h, App1Guid, App1Context);
             App2Context = new CompileContext { ApplicationGuid = App2Guid, PointerSize = 4 };
-            // A property whose memory the compiler gave no location: the builder finds no address for it.
+            // Properties (a scalar and an array) whose memory the compiler gave no location: the builder finds no address for them.
             App2Context.Add(new CompiledSignature("GVL_App2", Operator.GlobalVariableList, 6)).Add(Var("iLocal", Scalar(TypeClass.INT), 0))
-                .Add(new CompiledVariable("Level", Scalar(TypeClass.DINT)).SetAttribute(CompileAttributes.ATTRIBUTE_PROPERTY));
+                .Add(new CompiledVariable("Level", Scalar(TypeClass.DINT)).SetAttribute(CompileAttributes.ATTRIBUTE_PROPERTY))
+                .Add(new CompiledVariable("Levels", new CompiledArrayType(Scalar(TypeClass.DINT), new CompiledArrayDimension(0, 3))).SetAttribute(CompileAttributes.ATTRIBUTE_PROPERTY));
             LanguageModel.Compile(h, App2Guid, App2Context);
 
             // The data source is inserted after the build, as a user would: it reads App1 of this project.

@@ -667,6 +667,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 		/// raises their TextChanged handlers, which record the undo actions.
 		/// </summary>
 		private void _llFromProject_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
+			IProject proj = null;
 			try {
 				Settings dsSettings = GetObjectToModify();
 				// Without a writable settings object or an application guid there is nothing to
@@ -678,7 +679,6 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 
 				CommunicationObject comm = dsSettings.Communication as CommunicationObject;
 				IMetaObjectStub mos = null;
-				IProject proj = null;
 				if (dsSettings.ApplicationFromCurrentProject == false) {
 					proj = Utilities.OpenProjectWithCheck(dsSettings.OtherProjectPath);
 					if (proj != null)
@@ -689,21 +689,27 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 				}
 
 				if (this._rbFixCommAddr.Checked) {
-					_tbAddress.Text = comm.TargetAddress = Utilities.GetDeviceCommAddress(mos);
+					_tbAddress.Text = Utilities.GetDeviceCommAddress(mos);
 				}
 				else if (this._rbNetworkScanCommAddr.Checked) {
-					Utilities.GetDeviceCommunicationSettings(mos, comm);
-					_tbNodeName.Text = comm.NetworkScanNodeName;
-					_tbTargetType.Text = comm.NetworkScanTargetType.ToString();
-					_tbTargetId.Text = comm.NetworkScanTargetId;
-					_tbTargetVersion.Text = comm.NetworkScanTargetVersion;
-				}
-				if (proj != null) {
-					proj.Close();
+					// Read into a copy, so the stored values are still the old ones when the text
+					// handlers record their undo actions.
+					CommunicationObject found = new CommunicationObject();
+					found.NetworkScanNodeName = comm.NetworkScanNodeName;
+					Utilities.GetDeviceCommunicationSettings(mos, found);
+					_tbNodeName.Text = found.NetworkScanNodeName;
+					_tbTargetType.Text = found.NetworkScanTargetType.ToString();
+					_tbTargetId.Text = found.NetworkScanTargetId;
+					_tbTargetVersion.Text = found.NetworkScanTargetVersion;
 				}
 			}
 			catch (Exception ex) {
 				APEnvironment.MessageService.Error(ex.Message, "DataSourceObject_CommFromProject_Error");
+			}
+			finally {
+				if (proj != null) {
+					proj.Close();
+				}
 			}
 		}
 
@@ -1258,7 +1264,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 				try {
 					PlcCommAddressDerivation newType = PlcCommAddressDerivation.FromApplication;
 					if (_rbAutomatic.Checked)
-						comm.AddressDerivationType = PlcCommAddressDerivation.FromApplication;
+						newType = PlcCommAddressDerivation.FromApplication;
 					else {
 						// If an outer radio triggered the change, the checked inner radio decides
 						// the type, and Undefined is used when none is checked. If an inner radio

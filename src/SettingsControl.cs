@@ -328,7 +328,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 				vm.Controls.TreeTableViewNode nodeToSelect = null;
 				vm.Controls.TreeTableViewNode nodeProposalIfNoSelection = null;
 				_ttv.Model = new SettingsControlModel(rootNodes);
-				ExpandProviderItems(null, ref nodeToSelect, ref nodeProposalIfNoSelection, _settings);
+				ExpandProviderItems(null, ref nodeToSelect, ref nodeProposalIfNoSelection, Settings);
 				// Falls back to the first selectable leaf in depth-first order.
 				if (nodeToSelect == null)
 				{

@@ -143,14 +143,23 @@ namespace Tests
                 Assert.Equal(PlcCommAddressDerivation.Address, page.Comm.AddressDerivationType);
                 Type(page.Get<TextBox>("_tbAddress"), "0301.7");
                 Assert.Equal("0301.7", page.Comm.TargetAddress);
-                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                Action fromProject = () => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(page.Get<LinkLabel>("_llFromProject"), new object[] { new LinkLabelLinkClickedEventArgs(page.Get<LinkLabel>("_llFromProject").Links[0]) });
+                fromProject();
                 Assert.Equal("0301.1001", page.Get<TextBox>("_tbAddress").Text);
                 Assert.Equal("0301.1001", page.Comm.TargetAddress);
+                // The link's copy is one undo step, which brings the typed address back.
+                page.Host.Undo();
+                Assert.Equal("0301.7", page.Comm.TargetAddress);
 
                 page.Click("_rbNetworkScanCommAddr");
                 Assert.Equal(PlcCommAddressDerivation.NetworkScan, page.Comm.AddressDerivationType);
                 Assert.False(page.Get<TextBox>("_tbAddress").Enabled);
+                string version = page.Comm.NetworkScanTargetVersion;
+                fromProject();
+                Assert.Equal(("PLC1-Node", "3.5.18.0"), (page.Comm.NetworkScanNodeName, page.Comm.NetworkScanTargetVersion));
+                page.Host.Undo();
+                Assert.Equal(version, page.Comm.NetworkScanTargetVersion);
 
                 page.Click("_rbDynamic");
                 Assert.Equal(PlcCommAddressDerivation.SymbolicLinkName, page.Comm.AddressDerivationType);
@@ -260,6 +269,11 @@ namespace Tests
                 page.Host.Redo();
                 Assert.Equal("A", page.Get<TextBox>("_tbTargetId").Text);
                 Assert.Equal("A", page.Comm.NetworkScanTargetId);
+
+                page.Click("_rbAutomatic");
+                Assert.Equal(PlcCommAddressDerivation.FromApplication, page.Comm.AddressDerivationType);
+                page.Host.Undo();
+                Assert.Equal(PlcCommAddressDerivation.NetworkScan, page.Comm.AddressDerivationType);
             }
         }
 

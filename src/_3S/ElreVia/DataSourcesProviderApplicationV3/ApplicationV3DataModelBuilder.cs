@@ -146,7 +146,8 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             try
             {
                 // CodeId and DataId are read by reflection, so a context type lacking them throws
-                // and lands in the catch, which resets the stored download ids.
+                // and lands in the catch, which ends a validation pass as above and resets the
+                // stored download ids on a normal init.
                 Guid guidCode = (Guid)_comcon.GetType().GetProperty("CodeId").GetGetMethod().Invoke(_comcon, null);
                 Guid guidData = (Guid)_comcon.GetType().GetProperty("DataId").GetGetMethod().Invoke(_comcon, null);
 
@@ -176,6 +177,8 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             }
             catch (Exception)
             {
+                if (_providerValidationType != ProviderValidationType.NormalInit)
+                    return;
                 _settings.DownloadIds.Reset();
             }
             
@@ -705,8 +708,15 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             // The key is the full dotted path pushed by the caller, so this must run while that
             // path is still on the stack.
             string stKey = _pathStack.Peek().ToString();
-            IAddressInfo addrInfo = CreateAddressInfo(sign, var, scope);
-            _settings.AddAddressInfo(stKey, addrInfo);
+            try
+            {
+                IAddressInfo addrInfo = CreateAddressInfo(sign, var, scope);
+                _settings.AddAddressInfo(stKey, addrInfo);
+            }
+            catch (Exception)
+            {
+                _error |= ApplicationV3DataModelBuilderError.NoAddressInfoError;
+            }
         }
 
         private IDataType GetOrCreateArrayType(IArrayType array, ISignature sign, IVariable var, IScope scope, bool bDerivedType)
