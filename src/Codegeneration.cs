@@ -98,7 +98,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 if (varName != string.Empty)
                 {
                     string message = string.Format(Strings.ErrorCodes_VariableTypeNotCorrect, _ds.MetaObject.Name);
-                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}')", varName, "DatasourceAppV3", "ConnectionSetup", message);
+                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}')", varName, "DatasourceAppV3", "ConnectionSetup", message.Replace("'", "$'"));
                     pragmas.Add(_lmb.CreatePragmaStatement2(null, pragmaString));
                 }
             }

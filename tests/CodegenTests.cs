@@ -93,7 +93,7 @@ namespace Tests
             if (connection == "0")
                 Assert.Empty(pragmas);
             else
-                Assert.Matches(@"^\{assert\(hastype\(variable: GVL\.aConnections\[2\], DatasourceAppV3\.ConnectionSetup\), '.*AppV3Source.*'\)\}$", pragmas.Single());
+                Assert.Matches(@"^\{assert\(hastype\(variable: GVL\.aConnections\[2\], DatasourceAppV3\.ConnectionSetup\), '([^'$]|\$')*\$'AppV3Source\$'([^'$]|\$')*'\)\}$", pragmas.Single());
         }
 
         [Theory]
