@@ -46,12 +46,12 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 
 		public IExpression GetSettingsTypeName()
 		{
-            return QualIdent("DriverCfg");
+            return QualIdent(LMC.DriverCfgType);
 		}
 
 		public IExpression GetDriverTypeName()
 		{
-            return QualIdent("Driver");
+            return QualIdent(LMC.DriverType);
 		}
 
 		public IStructureInitialization CreateSettingsInstanceInitialization()
@@ -98,7 +98,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 if (varName != string.Empty)
                 {
                     string message = string.Format(Strings.ErrorCodes_VariableTypeNotCorrect, _ds.MetaObject.Name);
-                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}')", varName, "DatasourceAppV3", "ConnectionSetup", message.Replace("'", "$'"));
+                    string pragmaString = string.Format("assert(hastype(variable: {0}, {1}.{2}), '{3}')", varName, LMC.DriverLibNamespace, LMC.DriverConnectionSetupType, message.Replace("'", "$'"));
                     pragmas.Add(_lmb.CreatePragmaStatement2(null, pragmaString));
                 }
             }
@@ -113,19 +113,19 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 string varName = _settings._Communication.DynSettingVarName != null ? _settings._Communication.DynSettingVarName : string.Empty;
                 if (varName != string.Empty)
                 {
-                    return _lmb.CreateAssignmentExpression(null, _lmb.CreateVariableExpression(null, "pConnectionSetup"), _lmb.CreateOperatorExpression(null, Operator.Adr, _lmb.ParseExpression(varName, false)));
+                    return _lmb.CreateAssignmentExpression(null, _lmb.CreateVariableExpression(null, LMC.DriverCfgConnectionSetupComponent), _lmb.CreateOperatorExpression(null, Operator.Adr, _lmb.ParseExpression(varName, false)));
                 }
             }
             // This is the fallback for every other address derivation, and for a symbolic link
             // with no variable name. The pointer is initialized to 0.
-            return _lmb.CreateAssignmentExpression(null, _lmb.CreateVariableExpression(null, "pConnectionSetup"), Lit(0));
+            return _lmb.CreateAssignmentExpression(null, _lmb.CreateVariableExpression(null, LMC.DriverCfgConnectionSetupComponent), Lit(0));
         }
 
         private IAssignmentExpression CreateDatasourceIndexAssignment()
         {
             // The data source index is emitted as a literal, so the generated code must be rebuilt
             // if the index changes.
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("dataSourceIndex"), _lmb.CreateLiteralExpression(null, _ds.Index));
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgDatasourceIndexComponent), _lmb.CreateLiteralExpression(null, _ds.Index));
         }
 
         private IAssignmentExpression CreateCredentialsInfoAssignment()
@@ -136,31 +136,31 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             // xCredentialsAtRuntime is true only for the Asked provision. The credentials struct
             // with user and password is added only for Fixed, so any other provision leaves it
             // uninitialized.
-            credentialAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("xCredentialsAtRuntime"), _lmb.CreateLiteralExpression(null, credentials.CredentialsProvision == CredentialsUserPasswordProvision.Asked)));
+            credentialAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCredentialsAtRuntimeSubComponent), _lmb.CreateLiteralExpression(null, credentials.CredentialsProvision == CredentialsUserPasswordProvision.Asked)));
 
             if (credentials.CredentialsProvision == CredentialsUserPasswordProvision.Fixed)
             {
-                IAssignmentExpression password = _lmb.CreateAssignmentExpression(null, _lmbh.Var("stPassword"), _lmb.CreateLiteralExpression(null, credentials.Password));
-                IAssignmentExpression user = _lmb.CreateAssignmentExpression(null, _lmbh.Var("stUser"), _lmb.CreateLiteralExpression(null, credentials.Username));
+                IAssignmentExpression password = _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCredentialsPasswordSubComponent), _lmb.CreateLiteralExpression(null, credentials.Password));
+                IAssignmentExpression user = _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCredentialsUserSubComponent), _lmb.CreateLiteralExpression(null, credentials.Username));
 
                 IStructureInitialization credentialInit = _lmb.CreateStructureInitialisationEx(null, new IAssignmentExpression[] { password, user });
-                credentialAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("credentials"), credentialInit));
+                credentialAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCredentialsSubComponent), credentialInit));
             }
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("credentialInfo"), _lmb.CreateStructureInitialisationEx(null, credentialAssignments));
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCredentialsComponent), _lmb.CreateStructureInitialisationEx(null, credentialAssignments));
         }
 
         private IAssignmentExpression CreateSymbolicInfoAssignment()
         {
-            IAssignmentExpression rootNodes = _lmb.CreateAssignmentExpression(null, _lmbh.Var("pRootNodes"), _lmbh.Adr(_lmbh.Compo("__providerSymbols", "symbolsRootArr")));
+            IAssignmentExpression rootNodes = _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgSymbolsPtrSubComponent), _lmbh.Adr(_lmbh.Compo(LMC.ProviderSymbolsPrg, LMC.ProviderSymbolsRootArrComponent)));
 
             // The size of the provider symbols array is not known at the time of code generation
             // -> the value has to be assigned at initialization
-            IAssignmentExpression rootNodeCount = _lmb.CreateAssignmentExpression(null, _lmbh.Var("iRootNodeCount"), _lmbh.Compo("__providerSymbols", "symbolsRootCount"));
+            IAssignmentExpression rootNodeCount = _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgSymbolsNrSubComponent), _lmbh.Compo(LMC.ProviderSymbolsPrg, LMC.ProviderSymbolsRootNrComponent));
             // Root node pointer and count are initialized together. The count comes from
             // __providerSymbols because the array size is only known when that object is
             // generated.
             IStructureInitialization symInit = _lmb.CreateStructureInitialisationEx(null, new IAssignmentExpression[] { rootNodes, rootNodeCount });
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("symbols"), symInit);
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgSymbolsComponent), symInit);
         }
 
         private IAssignmentExpression CreateDeviceInfoAssignment()
@@ -168,11 +168,11 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             List<IAssignmentExpression> deviceAssignments = new List<IAssignmentExpression>();
             // Pointer size 2 sets only x16BitPointers and size 8 sets only x64BitPointers. Any
             // other size, such as 4, leaves both flags false.
-            deviceAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("x16BitPointers"), _lmb.CreateLiteralExpression(null, _settings.PointerSize == 2)));
-            deviceAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("x64BitPointers"), _lmb.CreateLiteralExpression(null, _settings.PointerSize == 8)));
+            deviceAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgDeviceInfo16BitPtrSubComponent), _lmb.CreateLiteralExpression(null, _settings.PointerSize == 2)));
+            deviceAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgDeviceInfo64BitPtrSubComponent), _lmb.CreateLiteralExpression(null, _settings.PointerSize == 8)));
 
             IStructureInitialization devInfoInit = _lmb.CreateStructureInitialisationEx(null, deviceAssignments);
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("devInfo"), devInfoInit);
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgDeviceInfoComponent), devInfoInit);
         }
 
         private IAssignmentExpression CreateCommunicationComponentAssignment()
@@ -182,23 +182,23 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             List<IAssignmentExpression> communicationInfoAssignments = new List<IAssignmentExpression>();
             // This flag and the scanInfo block are both driven by NetworkScanActive. Without a
             // network scan, scanInfo is not initialized at all.
-            communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("bUseDynamicAddressResolution"), _lmb.CreateLiteralExpression(null, NetworkScanActive)));
+            communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommUseDynamicAddrSubComponent), _lmb.CreateLiteralExpression(null, NetworkScanActive)));
             if (NetworkScanActive)
             {
                 communicationInfoAssignments.Add(CreateNetworkScanAssignment());
             }
             communicationInfoAssignments.Add(CreateAppIdentAssignment());
-            communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("udiCommBufferSize"), Lit(communicationSettings.CommunicationBufferSize)));
+            communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommCommBuffersizeSubComponent), Lit(communicationSettings.CommunicationBufferSize)));
 
             // A fixed stPlcAddr is written only for NoPlcAddress and DownloadNetworkPath. Scan and
             // symbolic-link derivations leave it uninitialized.
             if (communicationSettings.AddressDerivationType == PlcCommAddressDerivation.NoPlcAddress || communicationSettings.AddressDerivationType == PlcCommAddressDerivation.DownloadNetworkPath)
             {
-                communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var("stPlcAddr"), _lmb.CreateLiteralExpression(null, communicationSettings.TargetAddress)));
+                communicationInfoAssignments.Add(_lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommPlcAddrSubComponent), _lmb.CreateLiteralExpression(null, communicationSettings.TargetAddress)));
             }
 
             IStructureInitialization communicationInit = _lmb.CreateStructureInitialisationEx(null, communicationInfoAssignments);
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("communication"), communicationInit);
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommComponent), communicationInit);
         }
 
         private IAssignmentExpression CreateAppIdentAssignment()
@@ -212,11 +212,11 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             IStructureInitialization appInit = _lmb.CreateStructureInitialisationEx(null,
                 new IAssignmentExpression[]
                 {
-                    _lmb.CreateAssignmentExpression(null, _lmbh.Var("stAppName"), _lmb.CreateLiteralExpression(null, appName)),
-                    _lmb.CreateAssignmentExpression(null, _lmbh.Var("gdCode"), CreateGuidInitialization(_settings.DownloadIds.CodeGuid)),
-                    _lmb.CreateAssignmentExpression(null, _lmbh.Var("gdData"), CreateGuidInitialization(_settings.DownloadIds.DataGuid)),
+                    _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommAppIdentAppNameSubComponent), _lmb.CreateLiteralExpression(null, appName)),
+                    _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommAppIdentCodeGuidSubComponent), CreateGuidInitialization(_settings.DownloadIds.CodeGuid)),
+                    _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommAppIdentDataGuidSubComponent), CreateGuidInitialization(_settings.DownloadIds.DataGuid)),
                 });
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("appIdentification"), appInit);
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommAppIdentSubComponent), appInit);
         }
 
         /// <summary>
@@ -251,14 +251,14 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             IStructureInitialization scanInit = _lmb.CreateStructureInitialisationEx(null,
                 new IAssignmentExpression[]
             {
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("udiSearchedDeviceId"), Lit(_settings._Communication.TargetIdAsNumber)),
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("udiSearchedDeviceType"), Lit(_settings._Communication.NetworkScanTargetType)),
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("udiSearchedDeviceVersion"), Lit(_settings._Communication.TargetVersionAsNumber)),
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("wsDeviceNodeName"), Lit(_settings._Communication.NetworkScanNodeName, bWstring: true)),
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("stParentRelations"), Lit(_settings._Communication.NetworkScanChildOf)),
-                _lmb.CreateAssignmentExpression(null, _lmbh.Var("udiSearchFlags"), Lit((uint)_settings._Communication.NetworkScanFlags))
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanDeviceIdComponent), Lit(_settings._Communication.TargetIdAsNumber)),
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanDeviceTypeComponent), Lit(_settings._Communication.NetworkScanTargetType)),
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanDeviceVersionComponent), Lit(_settings._Communication.TargetVersionAsNumber)),
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanNodeNameComponent), Lit(_settings._Communication.NetworkScanNodeName, bWstring: true)),
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanParentRelationsComponent), Lit(_settings._Communication.NetworkScanChildOf)),
+                _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanSearchFlagsComponent), Lit((uint)_settings._Communication.NetworkScanFlags))
             });
-            return _lmb.CreateAssignmentExpression(null, _lmbh.Var("scanInfo"), scanInit);
+            return _lmb.CreateAssignmentExpression(null, _lmbh.Var(LMC.DriverCfgCommNetworkScanSubComponent), scanInit);
         }
 
         private ILiteralExpression Lit(long lit)
@@ -321,7 +321,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             {
                 // Exactly one variable of the configuration type is declared, with no initial
                 // value here. Its initializer comes from CreateSettingsInstanceInitialization.
-                yield return new VarDecl(IniConfigVar, "DatasourceAppV3.DriverCfg", null);
+                yield return new VarDecl(IniConfigVar, LMC.DriverLibNamespace + "." + LMC.DriverCfgType, null);
             }
         }
 
@@ -350,7 +350,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         /// </summary>
         private ICompoAccessExpression QualIdent(string varName)
         {
-            return _lmb.CreateCompoAccessExpression(null, _lmb.CreateVariableExpression(null, "DatasourceAppV3"), _lmb.CreateVariableExpression(null, varName));
+            return _lmb.CreateCompoAccessExpression(null, _lmb.CreateVariableExpression(null, LMC.DriverLibNamespace), _lmb.CreateVariableExpression(null, varName));
         }
 
         #endregion
@@ -362,15 +362,15 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         /// </summary>
         public IEnumerable<IStatement> CreateAfterConcurrentStatements(IExpression settingsInstance)
         {
-            var symbols = _lmbh.Compo(_lmbh.Dup(settingsInstance), "symbols");
+            var symbols = _lmbh.Compo(_lmbh.Dup(settingsInstance), LMC.DriverCfgSymbolsComponent);
             yield return _lmb.CreateAssignmentStatement(
                 null,
-                _lmbh.Compo(_lmbh.Dup(symbols), "pRootNodes"),
-                _lmbh.Adr(_lmbh.Compo("__providerSymbols", "symbolsRootArr")));
+                _lmbh.Compo(_lmbh.Dup(symbols), LMC.DriverCfgSymbolsPtrSubComponent),
+                _lmbh.Adr(_lmbh.Compo(LMC.ProviderSymbolsPrg, LMC.ProviderSymbolsRootArrComponent)));
             yield return _lmb.CreateAssignmentStatement(
                 null,
-                _lmbh.Compo(_lmbh.Dup(symbols), "iRootNodeCount"),
-                _lmbh.Compo("__providerSymbols", "symbolsRootCount"));
+                _lmbh.Compo(_lmbh.Dup(symbols), LMC.DriverCfgSymbolsNrSubComponent),
+                _lmbh.Compo(LMC.ProviderSymbolsPrg, LMC.ProviderSymbolsRootNrComponent));
         }
 	}
 }

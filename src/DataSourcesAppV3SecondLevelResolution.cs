@@ -21,7 +21,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 {
                     "DatasourceAppV3",
                     new Tuple<string, string, string, string>("Datasource ApplicationV3 Access", "4.7.0.0",
-                        "ELREVIA", "DatasourceAppV3")
+                        "ELREVIA", LMC.DriverLibNamespace)
                 }
             };
 

@@ -107,7 +107,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         {
             // Must match the namespace the placeholder resolution returns, so the needed library
             // can be found.
-            get { return new[] { "DatasourceAppV3" }; }
+            get { return new[] { LMC.DriverLibNamespace }; }
         }
 
         /// <summary>

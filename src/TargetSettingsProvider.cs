@@ -30,8 +30,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 
         public void OnAllSystemInstancesAvailable()
         {
-            var strPath = "datasources\\hideapplicationV3driver";
-            AddTargetSettingForAddon(this.PackageId, new Version("4.6.0.0"), strPath, 0, DOC_HideApplicationV3Driver, string.Empty, this.NO_VERSION);
+            AddTargetSettingForAddon(this.PackageId, new Version("4.6.0.0"), LocalTargetSettings.HIDE_APPLICATIONV3_DRIVER, LocalTargetSettings.DEFAULT_HIDEAPPLICATIONV3DRIVER, DOC_HideApplicationV3Driver, string.Empty, this.NO_VERSION);
         }
 
         private void AddTargetSettingForAddon(
