@@ -288,10 +288,10 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 
             // The path stack holds dotted paths like "GVL.a.b"; only the outermost call pushes the
             // signature name and must pop it again, nested calls extend the path already there.
-            bool iRemovePath = false;
+            bool bRemovePath = false;
             if (_pathStack.Count <= 0)
             {
-                iRemovePath = true;
+                bRemovePath = true;
                 _pathStack.Push(sign.OrgName);
             }
 
@@ -393,7 +393,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 }
             }
 
-            if(iRemovePath)
+            if(bRemovePath)
                 _pathStack.Pop();
 
             // A structure with no kept members is still returned when it has a base, so
@@ -422,10 +422,10 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         /// </summary>
         private IDataType DetermineImplicitlyAddedVariablesFromSignature(ISignature sign, IScope scope)
         {
-            bool iRemovePath = false;
+            bool bRemovePath = false;
             if (_pathStack.Count <= 0)
             {
-                iRemovePath = true;
+                bRemovePath = true;
                 _pathStack.Push(sign.OrgName);
             }
 
@@ -477,7 +477,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                     }
                 }
             }
-            if (iRemovePath)
+            if (bRemovePath)
                 _pathStack.Pop();
 
             if (stResult.MemberCount > 0 || sign.BaseSignatureId != -1)

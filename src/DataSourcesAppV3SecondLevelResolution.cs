@@ -15,7 +15,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         /// Maps a placeholder name to library title, version, vendor and default namespace (Item1
         /// to Item4); only "DatasourceAppV3" resolves here.
         /// </summary>
-        private readonly Dictionary<string, Tuple<string, string, string, string>> s_dictResolutions =
+        private readonly Dictionary<string, Tuple<string, string, string, string>> _dictResolutions =
             new Dictionary<string, Tuple<string, string, string, string>>
             {
                 {
@@ -37,7 +37,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             if (stPlaceholderName == null)
                 return null;
             Tuple<string, string, string, string> tuple;
-            if (!s_dictResolutions.TryGetValue(stPlaceholderName, out tuple))
+            if (!_dictResolutions.TryGetValue(stPlaceholderName, out tuple))
                 return null;
             stDefaultNamespace = tuple.Item4;
             // The resolution info names this assembly's version, not the library version from the

@@ -71,9 +71,9 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                 return;
             // The event's application guid is resolved in the primary project; sources of that
             // subtree are the ones refreshed.
-            IMetaObjectStub principal_project = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, e.ApplicationGuid);
+            IMetaObjectStub mosApplication = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, e.ApplicationGuid);
             List<IMetaObjectStub> lstDataSources = new List<IMetaObjectStub>();
-            CollectDatasources(principal_project, lstDataSources);
+            CollectDatasources(mosApplication, lstDataSources);
             bool bFirst = true;
             foreach (IMetaObjectStub mosDSO in lstDataSources)
             {
@@ -177,18 +177,18 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                                 // previous communication settings.
                                 if (APEnvironment.ObjectMgr.ExistsObject(mo.ProjectHandle, settings.ApplicationGuid))
                                 {
-                                    IMetaObjectStub mosAppCatalog = Utilities.GetOwningDevice(mo.ProjectHandle, settings.ApplicationGuid);
+                                    IMetaObjectStub mosDevice = Utilities.GetOwningDevice(mo.ProjectHandle, settings.ApplicationGuid);
 
                                     if (settings._Communication.AddressDerivationType == PlcCommAddressDerivation.AddressFromThisDevice)
                                     {
-                                        settings._Communication.Address = Utilities.GetDeviceCommAddress(mosAppCatalog);
+                                        settings._Communication.Address = Utilities.GetDeviceCommAddress(mosDevice);
                                     }
                                     else
                                     {
                                         // Automatic communication copies the device's scan info,
                                         // so AutoCommunicationUpToDate compares equal after this
                                         // update.
-                                        OurScanInfo scanInfo = Utilities.GetDeviceCommScanInfo(mosAppCatalog);
+                                        OurScanInfo scanInfo = Utilities.GetDeviceCommScanInfo(mosDevice);
                                         ScanInfoUtil info = new ScanInfoUtil(scanInfo);
                                         info.AssignTo(settings._Communication);
                                     }
@@ -285,8 +285,8 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             if (!APEnvironment.ObjectMgr.ExistsObject(projectHandle, settings.ApplicationGuid))
                 return true; // if the app is removed already we just return true for a better error message in Provider.Login()
 
-            IMetaObjectStub mostDevice = Utilities.GetOwningDevice(projectHandle, settings.ApplicationGuid);
-            OurScanInfo cmInfo = Utilities.GetDeviceCommScanInfo(mostDevice);
+            IMetaObjectStub mosDevice = Utilities.GetOwningDevice(projectHandle, settings.ApplicationGuid);
+            OurScanInfo cmInfo = Utilities.GetDeviceCommScanInfo(mosDevice);
             ScanInfoUtil info = new ScanInfoUtil(cmInfo);
             return info.IsEquivalent(settings._Communication);
         }

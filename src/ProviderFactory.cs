@@ -71,10 +71,10 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         public bool IsSupported(int projectHandle, Guid applicationGuid)
         {
             // Determine device and corresponding target settings of the application
-            var targetSettings = Utilities.GetOwningDevice(projectHandle, applicationGuid);
+            var mosDevice = Utilities.GetOwningDevice(projectHandle, applicationGuid);
             // Wraps the owning device's settings so the hide flag can be read for this
             // application.
-            Targetsettings appTargetSettings = new Targetsettings(targetSettings);
+            Targetsettings appTargetSettings = new Targetsettings(mosDevice);
 
             // The provider is offered unless the controller's target settings hide it.
             bool isSupported = !appTargetSettings.HideApplicationV3Driver;

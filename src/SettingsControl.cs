@@ -492,11 +492,11 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 			ofd.Title = Strings.ChooseProjectFile_Name;
 
 			// This fixed guid keys the remembered dialog state. The state is stored only after OK.
-			Guid stDlgTypeGuid = new Guid("{D05CCBD1-E4A5-4DDE-BDFA-81F4A1E5BD79}");
-			FileDialogHelper.RestoreState(ofd, stDlgTypeGuid);
+			Guid dlgTypeGuid = new Guid("{D05CCBD1-E4A5-4DDE-BDFA-81F4A1E5BD79}");
+			FileDialogHelper.RestoreState(ofd, dlgTypeGuid);
 			if (ofd.ShowDialog(this) == DialogResult.OK)
 			{
-				FileDialogHelper.StoreState(ofd, stDlgTypeGuid);
+				FileDialogHelper.StoreState(ofd, dlgTypeGuid);
 				_tbChooseFile.Text = ofd.FileName;
 			}
 		}

@@ -208,17 +208,17 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         /// </summary>
         static private IMetaObjectStub FindOwningObject(int nProjectHandle, Guid guidObjectChild, System.Type typeToFind)
         {
-            IMetaObjectStub mosDevice = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, guidObjectChild);
+            IMetaObjectStub mosObject = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, guidObjectChild);
             IMetaObjectStub mosRet = null;
             // A parent of Guid.Empty marks the root of the object tree.
-            while (mosDevice.ParentObjectGuid != Guid.Empty)
+            while (mosObject.ParentObjectGuid != Guid.Empty)
             {
-                mosDevice = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, mosDevice.ParentObjectGuid);
+                mosObject = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, mosObject.ParentObjectGuid);
                 // IsAssignableFrom lets objects whose type derives from or implements typeToFind
                 // match too.
-                if (typeToFind.IsAssignableFrom(mosDevice.ObjectType))
+                if (typeToFind.IsAssignableFrom(mosObject.ObjectType))
                 {
-                    mosRet = mosDevice;
+                    mosRet = mosObject;
                     break;
                 }
             }
