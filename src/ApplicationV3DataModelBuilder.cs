@@ -339,7 +339,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                             _pathStack.Pop();
                             continue;
                         }
-                        dataType = GetOrCreateArrayType((IArrayType)var.Type, sign, var, scope, bDerivedType);
+                        dataType = GetOrCreateArrayType(arType, sign, var, scope, bDerivedType);
                     }
                     else if (var.Type.Class == TypeClass.Enum)
                     {
@@ -400,10 +400,9 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             // inheritance stays visible; otherwise null tells the caller to add no variable.
             if (stResult.MemberCount > 0 || sign.BaseSignatureId != -1)
             {
-                string newTypeName = sign.OrgName;
                 // Types are unique by name ignoring case; when one exists, the new structure is
                 // returned but not stored, so the list keeps the first instance.
-                if (FindTypeByName(newTypeName) == null)
+                if (FindTypeByName(sign.OrgName) == null)
                 {
                     _dataTypes.Add(stResult);
                 }
@@ -482,9 +481,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 
             if (stResult.MemberCount > 0 || sign.BaseSignatureId != -1)
             {
-                string newTypeName = sign.OrgName;
-                IDataType existingType = FindTypeByName(newTypeName);
-                if (existingType == null)
+                if (FindTypeByName(sign.OrgName) == null)
                 {
                     _dataTypes.Add(stResult);
                 }

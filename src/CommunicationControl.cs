@@ -685,7 +685,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 						mos = Utilities.GetOwningDevice(proj.Handle, dsSettings.ApplicationGuid);
 				}
 				else {
-					mos = Utilities.GetOwningDevice(((IEngine)APEnvironment.Engine).Projects.PrimaryProject.Handle, dsSettings.ApplicationGuid);
+					mos = Utilities.GetOwningDevice(APEnvironment.Engine.Projects.PrimaryProject.Handle, dsSettings.ApplicationGuid);
 				}
 
 				if (this._rbFixCommAddr.Checked) {
@@ -940,7 +940,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 		/// UseNodeName | UseTargetId | SearchFirst.
 		/// </summary>
 		internal PlcCommNetworkScanSearchTypeFlags GetCurrentSearchFlag() {
-			PlcCommNetworkScanSearchTypeFlags scanFlags = (PlcCommNetworkScanSearchTypeFlags)0;
+			PlcCommNetworkScanSearchTypeFlags scanFlags = 0;
 
 			if (_cbNodeName.Checked)
 				scanFlags |= PlcCommNetworkScanSearchTypeFlags.UseNodeName;
@@ -1269,7 +1269,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 						// If an outer radio triggered the change, the checked inner radio decides
 						// the type, and Undefined is used when none is checked. If an inner radio
 						// triggered it, that radio decides directly.
-						if (ctrl.Name.ToString() == this._rbManual.Name.ToString() || ctrl.Name.ToString() == this._rbAutomatic.Name.ToString()) {
+						if (ctrl.Name == this._rbManual.Name || ctrl.Name == this._rbAutomatic.Name) {
 							if (!_rbAutomatic.Checked) {
 								if (_rbNetworkScanCommAddr.Checked)
 									newType = PlcCommAddressDerivation.NetworkScan;
@@ -1281,11 +1281,11 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3 {
 									newType = PlcCommAddressDerivation.Undefined;
 							}
 						}
-						else if (ctrl.Name.ToString() == this._rbNetworkScanCommAddr.Name.ToString())
+						else if (ctrl.Name == this._rbNetworkScanCommAddr.Name)
 							newType = PlcCommAddressDerivation.NetworkScan;
-						else if (ctrl.Name.ToString() == this._rbFixCommAddr.Name.ToString())
+						else if (ctrl.Name == this._rbFixCommAddr.Name)
 							newType = PlcCommAddressDerivation.Address;
-						else if (ctrl.Name.ToString() == this._rbDynamic.Name.ToString())
+						else if (ctrl.Name == this._rbDynamic.Name)
 							newType = PlcCommAddressDerivation.Dynamic;
 					}
 

@@ -77,9 +77,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
             Targetsettings appTargetSettings = new Targetsettings(mosDevice);
 
             // The provider is offered unless the controller's target settings hide it.
-            bool isSupported = !appTargetSettings.HideApplicationV3Driver;
-
-            return isSupported;
+            return !appTargetSettings.HideApplicationV3Driver;
         }
 
         /// <summary>

@@ -95,8 +95,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 			ProviderSourcesNode nd = node as ProviderSourcesNode;
 			if (nd != null)
 			{
-				ITreeTableNode[] nodes = _children;
-				return Array.IndexOf(nodes, node);
+				return Array.IndexOf(_children, node);
 			}
 			return -1;
 		}

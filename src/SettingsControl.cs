@@ -47,8 +47,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
 		{
 			_comControl.Initialize(host);
 			_host = host;
-			var s = host.GetSettingsToRead();
-			_settings = s as Settings;
+			_settings = host.GetSettingsToRead() as Settings;
 			// Once an application path or guid is stored, the source choice, the tree and the file
 			// picker are disabled.
 			if (!string.IsNullOrEmpty(_settings.ApplicationPath) || _settings.ApplicationGuid != Guid.Empty)

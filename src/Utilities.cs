@@ -120,8 +120,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
                     // Without memory, the accessors are found by name, for example property Speed
                     // looks for sub-signatures __GETSpeed and __SETSpeed. These names are built
                     // from Name, not OrgName.
-                    ISignature[] allFunc = sign.SubSignatures;
-                    foreach (ISignature s in allFunc)
+                    foreach (ISignature s in sign.SubSignatures)
                     {
                         if (s.Name.Equals("__GET" + var.Name))
                         {

@@ -299,8 +299,7 @@ namespace PELTELOR.ElreVia.DataSourcesProviderApplicationV3
         {
             get
             {
-                IArrayDimension[] retVal =  _arrayDimension.ToArray();
-                return retVal;
+                return _arrayDimension.ToArray();
             }
         }
 
