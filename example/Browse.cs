@@ -11,8 +11,8 @@ using PELTELOR.ElreVia.TargetSettings;
 namespace Example
 {
     /// <summary>
-    /// The host's use of the provider to offer it, browse an application and validate settings (J1, J2,
-    /// J4, J5, J6, J7), printing what comes back.
+    /// The host's use of the provider to offer it, browse an application and validate settings,
+    /// printing what comes back.
     /// </summary>
     public static class Browse
     {
@@ -27,8 +27,8 @@ namespace Example
             BrowseCurrentProject(example, provider);
             BrowseOtherProject(example, provider);
             Validate(example, provider);
-            Console.WriteLine("J7 name: " + provider.GetDynamicName(example.Settings));
-            Console.WriteLine("J7 name: " + provider.GetDynamicName(OtherSettings(provider, example)));
+            Console.WriteLine("Name: " + provider.GetDynamicName(example.Settings));
+            Console.WriteLine("Name: " + provider.GetDynamicName(OtherSettings(provider, example)));
         }
 
         // As the IDE does: the provider factory is the plug-in's class with that type guid.
@@ -41,23 +41,23 @@ namespace Example
 
         static void Offer(ExampleProject example, IProviderFactory factory)
         {
-            Console.WriteLine("J1 factory: " + factory.Name + ", ordinal " + factory.Ordinal + ", libraries " + string.Join(", ", factory.AssociatedLibraryNamespaces));
+            Console.WriteLine("Factory: " + factory.Name + ", ordinal " + factory.Ordinal + ", libraries " + string.Join(", ", factory.AssociatedLibraryNamespaces));
             ExampleProject.Engine.OEMCustomization.SetValue("DataSourcesProviderApplicationV3", "ProviderName", "OEM AppV3");
-            Console.WriteLine("J1 name with OEM customization: " + factory.Name);
+            Console.WriteLine("Name with OEM customization: " + factory.Name);
             ExampleProject.Engine.OEMCustomization.RemoveValue("DataSourcesProviderApplicationV3", "ProviderName");
-            Console.WriteLine("J1 supported below " + ExampleProject.Device2Name + "." + ExampleProject.App2Name + ": " + factory.IsSupported(example.ProjectHandle, example.App2Guid));
-            Console.WriteLine("J1 supported below " + ExampleProject.App1Path + " (target settings hide it): " + factory.IsSupported(example.ProjectHandle, example.App1Guid));
+            Console.WriteLine("Supported below " + ExampleProject.Device2Name + "." + ExampleProject.App2Name + ": " + factory.IsSupported(example.ProjectHandle, example.App2Guid));
+            Console.WriteLine("Supported below " + ExampleProject.App1Path + " (target settings hide it): " + factory.IsSupported(example.ProjectHandle, example.App1Guid));
             string onNull;
             try { onNull = factory.AcceptsProviderSettings(null).ToString(); }
             catch (ArgumentNullException e) { onNull = e.GetType().Name; }
-            Console.WriteLine("J1 accepts its settings: " + factory.AcceptsProviderSettings(example.Settings)
+            Console.WriteLine("Accepts its settings: " + factory.AcceptsProviderSettings(example.Settings)
                 + ", other settings: " + factory.AcceptsProviderSettings(new ForeignSettings()) + ", null: " + onNull + "; creates " + factory.Create().GetType().Name);
         }
 
         static void HideSetting()
         {
             var setting = ExampleProject.TargetSettingsProvider.GetSetting(ExampleProject.HideSetting) as PELTELOR.ElreVia.Core.TargetSettings.TargetSetting;
-            Console.WriteLine("J2 target setting " + setting?.Path + ": default " + setting?.DefaultValue + ", add-on " + setting?.AddOn?.PackageName + " " + setting?.AddOn?.MinimumVersion
+            Console.WriteLine("Target setting " + setting?.Path + ": default " + setting?.DefaultValue + ", add-on " + setting?.AddOn?.PackageName + " " + setting?.AddOn?.MinimumVersion
                 + "; " + ExampleProject.Device1Name + " sets " + ExampleProject.TargetSettingsManager.Settings.GetTargetSettingsById(ExampleProject.Device1Ident).GetBoolValue(ExampleProject.HideSetting, false));
         }
 
@@ -66,17 +66,17 @@ namespace Example
             var settings = (Settings)provider.CreateSettings();
             settings.ApplicationPath = ExampleProject.App1Path;
             IDataModelInformation model = provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid);
-            Console.WriteLine("J4 browse " + provider.GetDynamicName(settings) + ":");
+            Console.WriteLine("Browse " + provider.GetDynamicName(settings) + ":");
             Print(model, settings);
             model.FillObject(example.DataSource);
-            Console.WriteLine("J4 address infos copied to the data source: " + example.Settings.AddressInfoCount
+            Console.WriteLine("Address infos copied to the data source: " + example.Settings.AddressInfoCount
                 + "; GVL.Speed: " + example.Settings.GetAddressInfo("GVL.Speed"));
             var alarm = example.AlarmConfig.StateTransitionInfo;
-            Console.WriteLine("J4 alarm config transition: active " + alarm?.ExprActive + ", historic " + alarm?.ExprHistoric
+            Console.WriteLine("Alarm config transition: active " + alarm?.ExprActive + ", historic " + alarm?.ExprHistoric
                 + "; tasks " + string.Join(", ", provider.Tasks) + "; text lists " + string.Join(", ", provider.TextListsInfo)
                 + "; images " + string.Join(", ", provider.ReferencedImages) + "; browse infos " + string.Join(", ", provider.AdditionalBrowseInfo));
             model = provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid, false);
-            Console.WriteLine("J4 without enumeration support: eState : "
+            Console.WriteLine("Without enumeration support: eState : "
                 + model.ToplevelVariables.Select(v => v.Type).OfType<IStructuredType2>().SelectMany(t => t.Members).First(m => m.Name == "eState").Type.Name);
         }
 
@@ -93,7 +93,7 @@ namespace Example
         {
             Settings settings = OtherSettings(provider, example);
             string compileInfo = PELTELOR.ElreVia.Core.LanguageModel.LanguageModelManager.CompileInfoFileName(example.OtherAppGuid, ExampleProject.OtherApplicationPath, example.OtherProjectPath);
-            Console.WriteLine("J5 browse " + provider.GetDynamicName(settings) + " (project file closed, compile info "
+            Console.WriteLine("Browse " + provider.GetDynamicName(settings) + " (project file closed, compile info "
                 + compileInfo.Substring(compileInfo.LastIndexOf('\\') + 1) + " written: " + File.Exists(compileInfo) + "):");
             Print(provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid), settings);
             var project = ExampleProject.Engine.Projects.Find(example.OtherProjectPath);
@@ -101,11 +101,11 @@ namespace Example
 
             settings = OtherSettings(provider, example, Path.Combine(example.Directory, "Missing.project"));
             int count = provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid).ToplevelVariables.Count();
-            RecordedErrorText("J5 missing project file: " + count + " variables", ExampleProject.MessageService.Errors.Last());
+            RecordedErrorText("Missing project file: " + count + " variables", ExampleProject.MessageService.Errors.Last());
             settings = OtherSettings(provider, example, null, ExampleProject.OtherDeviceName + ".NoSuchApp");
             count = provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid).ToplevelVariables.Count();
             provider.Validate(settings, example.ProjectHandle, example.DataSourceGuid, ProviderValidationType.Normal, out IEnumerable<IProviderSettingError> errors);
-            Console.WriteLine("J5 application not in that project: " + count + " variables; " + errors.Single().Message.Replace("\t", " "));
+            Console.WriteLine("Application not in that project: " + count + " variables; " + errors.Single().Message.Replace("\t", " "));
         }
 
         static void Validate(ExampleProject example, Provider provider)
@@ -149,7 +149,7 @@ namespace Example
         static void Check(Provider provider, ExampleProject example, string label, Settings settings, ProviderValidationType type)
         {
             bool ok = provider.Validate(settings, example.ProjectHandle, example.DataSourceGuid, type, out IEnumerable<IProviderSettingError> errors);
-            Console.WriteLine("J6 validate " + label + ": " + ok + string.Concat(errors.Select(e => "\n    error: " + e.Message.Replace("\t", " "))));
+            Console.WriteLine("Validate " + label + ": " + ok + string.Concat(errors.Select(e => "\n    error: " + e.Message.Replace("\t", " "))));
         }
 
         static void RecordedErrorText(string label, PELTELOR.ElreVia.Core.Messages.RecordedError error)

@@ -12,8 +12,8 @@ using PELTELOR.ElreVia.TargetSettings;
 namespace Example
 {
     /// <summary>
-    /// The host's use of the provider to generate the driver configuration (J8), to keep data sources
-    /// current through the plug-in's event watcher (J9) and to store and reload the settings (J10),
+    /// The host's use of the provider to generate the driver configuration, to keep data sources
+    /// current through the plug-in's event watcher and to store and reload the settings,
     /// printing what comes back.
     /// </summary>
     public static class Generation
@@ -23,7 +23,7 @@ namespace Example
             var provider = (Provider)Browse.FindFactory().Create();
             GenerateCode(example, provider);
             StoreSettings(example);
-            // J9 removes an application, so it gets a project of its own.
+            // The event watcher's run removes an application, so it gets a project of its own.
             KeepCurrent(ExampleProject.Create());
         }
 
@@ -35,10 +35,10 @@ namespace Example
             provider.Browse(settings, null, example.ProjectHandle, example.DataSourceGuid).ToplevelVariables.Count();
             IProviderCodegeneration generation = provider.CreateCodegeneration();
             generation.Initialize(settings, example.DataSource, new LanguageModelBuilder());
-            Console.WriteLine("J8 code generation for " + ExampleProject.DataSourceName + ": settings type " + generation.GetSettingsTypeName()
+            Console.WriteLine("Code generation for " + ExampleProject.DataSourceName + ": settings type " + generation.GetSettingsTypeName()
                 + ", driver type " + generation.GetDriverTypeName());
             foreach (IProviderVariableDeclartion v in generation.Variables)
-                Console.WriteLine("J8 variable: " + v.VariableName + " : " + v.Type + (v.InitialValue == null ? ";" : " := " + v.InitialValue + ";"));
+                Console.WriteLine("Variable: " + v.VariableName + " : " + v.Type + (v.InitialValue == null ? ";" : " := " + v.InitialValue + ";"));
 
             var communication = (CommunicationObject)settings.Communication;
             communication.AddressDerivationType = PlcCommAddressDerivation.NetworkScan;
@@ -69,14 +69,14 @@ namespace Example
             ExampleProject.CompilerVersion.CompilerVersion = version;
 
             var onlineChange = (IProviderCodegenerationOnlineChangeAfterConcurrent)generation;
-            Console.WriteLine("J8 after an online change:");
+            Console.WriteLine("After an online change:");
             foreach (IStatement statement in onlineChange.CreateAfterConcurrentStatements(generation.Variables.Single().VariableName))
                 Console.WriteLine("  " + statement);
         }
 
         static void Print(string label, IProviderCodegeneration generation)
         {
-            Console.WriteLine("J8 initialisation (" + label + "):\n  " + generation.CreateSettingsInstanceInitialization());
+            Console.WriteLine("Initialisation (" + label + "):\n  " + generation.CreateSettingsInstanceInitialization());
             foreach (IStatement pragma in ((IProviderCodegenerationAdditionalInitializeDecl)generation).CreateAdditionalPragmaStatements())
                 Console.WriteLine("  pragma " + pragma);
         }
@@ -94,27 +94,27 @@ namespace Example
             {
                 DeviceName = "PLC1-Line2", TargetID = "0000 0007", TargetVersion = "3.5.19.0", TargetType = "4102", TargetName = "Demo PLC"
             };
-            Console.WriteLine("J9 before building " + ExampleProject.Device2Name + "." + ExampleProject.App2Name + ": " + State(example));
+            Console.WriteLine("Before building " + ExampleProject.Device2Name + "." + ExampleProject.App2Name + ": " + State(example));
 
             int messages = ExampleProject.MessageStorage.Messages.Count;
             ExampleProject.LanguageModel.Compile(example.ProjectHandle, example.App2Guid, example.App2Context);
-            Console.WriteLine("J9 compiler messages:");
+            Console.WriteLine("Compiler messages:");
             foreach (IMessage m in ExampleProject.MessageStorage.Messages.Skip(messages).Where(m => m.Key == ExampleProject.CompilerCategory).Select(m => m.Value))
                 Console.WriteLine("  " + m.Severity + ": " + m.Text);
-            Console.WriteLine("J9 after: " + State(example) + " (App1's ids " + Ids(example.App1Context.CodeId, example.App1Context.DataId) + ")");
-            Console.WriteLine("J9 browse result: " + string.Join(", ", example.DataSource.LastBrowseResult.ToplevelVariables.Select(v => v.Name))
+            Console.WriteLine("After: " + State(example) + " (App1's ids " + Ids(example.App1Context.CodeId, example.App1Context.DataId) + ")");
+            Console.WriteLine("Browse result: " + string.Join(", ", example.DataSource.LastBrowseResult.ToplevelVariables.Select(v => v.Name))
                 + "; " + example.DataSource.LastBrowseResult.DataTypes.Count() + " data types");
 
             int removed = ExampleProject.LanguageModel.RemovedLanguageModels.Count;
             int suppressed = ExampleProject.Engine.SuppressUpdateLanguageModelCount;
             ExampleProject.LanguageModel.ChangeCode(example.App1Guid);
-            Console.WriteLine("J9 code of " + ExampleProject.App1Path + " changed: " + State(example) + "; language model updates suppressed "
+            Console.WriteLine("Code of " + ExampleProject.App1Path + " changed: " + State(example) + "; language model updates suppressed "
                 + (ExampleProject.Engine.SuppressUpdateLanguageModelCount - suppressed) + " time(s), language model removed for "
                 + string.Join(", ", ExampleProject.LanguageModel.RemovedLanguageModels.Skip(removed).Select(r => ExampleProject.Objects.GetMetaObjectStub(r.Item1, r.Item2).Name)));
 
             int put = ExampleProject.LanguageModel.PutLanguageModels.Count;
             ExampleProject.Objects.RemoveObject(example.ProjectHandle, example.App1Guid);
-            Console.WriteLine("J9 " + ExampleProject.App1Path + " removed: language models handed back for "
+            Console.WriteLine(ExampleProject.App1Path + " removed: language models handed back for "
                 + string.Join(", ", ExampleProject.LanguageModel.PutLanguageModels.Skip(put).Select(p => ((HostObject)p.Item1).Name + (p.Item2 ? " (removed)" : ""))));
         }
 
@@ -158,7 +158,7 @@ namespace Example
             communication.Username = "operator";
             byte[] data = ObjectArchive.Store(settings);
             var back = ObjectArchive.Reload<Settings>(data);
-            Console.WriteLine("J10 settings stored (" + data.Length + " bytes) and read back:");
+            Console.WriteLine("Settings stored (" + data.Length + " bytes) and read back:");
             Console.WriteLine("  " + back.ApplicationPath + " {" + back.ApplicationGuid + "}, current project " + back.ApplicationFromCurrentProject
                 + ", other project '" + back.OtherProjectPath + "', " + back.AddressInfoCount + " address infos (GVL.aValues: " + back.GetAddressInfo("GVL.aValues")
                 + "; GVL.Speed: " + back.GetAddressInfo("GVL.Speed") + ")");
@@ -170,7 +170,7 @@ namespace Example
             foreach (Version target in new[] { new Version(3, 5, 3, 0), new Version(3, 5, 13, 0) })
             {
                 var back2 = ObjectArchive.Reload<Settings>(ObjectArchive.Store(ObjectArchive.Clone(settings), target));
-                Console.WriteLine("J10 stored for " + target + ": " + Describe((CommunicationObject)back2.Communication));
+                Console.WriteLine("Stored for " + target + ": " + Describe((CommunicationObject)back2.Communication));
             }
         }
 

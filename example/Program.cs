@@ -24,7 +24,7 @@ namespace Example
 
             var resolution = new DataSourcesAppV3SecondLevelResolution();
             string ns, info;
-            Console.WriteLine("J3 library: " + resolution.ResolvePlaceholder(null, Guid.Empty, "DatasourceAppV3", null, out ns, out info)
+            Console.WriteLine("Library: " + resolution.ResolvePlaceholder(null, Guid.Empty, "DatasourceAppV3", null, out ns, out info)
                 + " namespace " + ns + " (" + info + ")");
             return 0;
         }

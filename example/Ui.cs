@@ -12,7 +12,7 @@ using PELTELOR.ElreVia.DeviceObject;
 namespace Example
 {
     /// <summary>
-    /// The host's settings window (J11): the page of the example's data source, as just inserted, in a
+    /// The host's settings window: the page of the example's data source, as just inserted, in a
     /// window with Undo and Redo, on the example project.
     /// </summary>
     public static class Ui
@@ -21,7 +21,7 @@ namespace Example
         {
             ExampleProject.Start();
             ExampleProject p = ExampleProject.Create();
-            Console.WriteLine("J11 settings page for " + ExampleProject.DataSourceName + "; other project file: " + p.OtherProjectPath);
+            Console.WriteLine("Settings page for " + ExampleProject.DataSourceName + "; other project file: " + p.OtherProjectPath);
 
             // App2, which holds the data source, gets a connection setup variable for the dynamic address.
             var setup = p.App2Context.Add(new CompiledSignature("DatasourceAppV3.ConnectionSetup", Operator.Struct, 64));

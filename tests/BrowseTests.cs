@@ -19,7 +19,7 @@ namespace Tests
     public class BrowseTests
     {
         [Fact]
-        public void J4_BrowsesTheApplicationOfTheCurrentProject()
+        public void BrowsesTheApplicationOfTheCurrentProject()
         {
             Start();
             var example = Create();
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_BrowsesTheApplicationOfASavedProject()
+        public void BrowsesTheApplicationOfASavedProject()
         {
             Start();
             var example = Create();

@@ -16,7 +16,7 @@ namespace Tests
         static readonly Lazy<ExampleProject> s_example = new Lazy<ExampleProject>(() => { Start(); return Create(); });
 
         [Fact]
-        public void J8_GeneratesTheDriverConfigurationOfTheDataSource()
+        public void GeneratesTheDriverConfigurationOfTheDataSource()
         {
             Start();
             var example = Create();

@@ -15,7 +15,7 @@ namespace Tests
     public class EventWatcherTests
     {
         [Fact]
-        public void J9_KeepsTheDataSourcesOfAnApplicationCurrent()
+        public void KeepsTheDataSourcesOfAnApplicationCurrent()
         {
             var example = NewExample();
             var automatic = (CommunicationObject)example.Settings.Communication;

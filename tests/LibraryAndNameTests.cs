@@ -11,7 +11,7 @@ namespace Tests
     public class LibraryAndNameTests
     {
         [Fact]
-        public void J3_ResolvesOnlyTheDatasourcePlaceholder()
+        public void ResolvesOnlyTheDatasourcePlaceholder()
         {
             var resolution = new DataSourcesAppV3SecondLevelResolution();
             string ns, info;
@@ -31,7 +31,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_DynamicNameShowsProjectAndApplication()
+        public void DynamicNameShowsProjectAndApplication()
         {
             var provider = new Provider();
             var settings = (Settings)provider.CreateSettings();

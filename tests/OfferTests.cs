@@ -17,7 +17,7 @@ namespace Tests
         const string OemSection = "DataSourcesProviderApplicationV3";
 
         [Fact]
-        public void J1_FactoryOffersTheProviderUnlessTheDeviceHidesIt()
+        public void FactoryOffersTheProviderUnlessTheDeviceHidesIt()
         {
             ExampleProject.Start();
             var example = ExampleProject.Create();
@@ -39,7 +39,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_HideSettingIsRegisteredFromLanguageModel3518On()
+        public void HideSettingIsRegisteredFromLanguageModel3518On()
         {
             ExampleProject.Start();
             var example = ExampleProject.Create();

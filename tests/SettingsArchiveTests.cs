@@ -14,7 +14,7 @@ namespace Tests
     public class SettingsArchiveTests
     {
         [Fact]
-        public void J10_StoresAndReloadsTheSettings()
+        public void StoresAndReloadsTheSettings()
         {
             Start();
             var example = Create();

@@ -16,7 +16,7 @@ using Flags = PELTELOR.ElreVia.TargetSettings.PlcCommNetworkScanSearchTypeFlags;
 
 namespace Tests
 {
-    /// <summary>J11: the settings page in a window on the example project, driven through its controls.</summary>
+    /// <summary>The settings page in a window on the example project, driven through its controls.</summary>
     public class SettingsPageTests
     {
         // The page of the example's data source as just inserted (or with the given settings), in a shown window.
@@ -74,7 +74,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_PageInAWindowOffersTheOtherDevicesApplicationsAndChoosesTheFirst()
+        public void PageInAWindowOffersTheOtherDevicesApplicationsAndChoosesTheFirst()
         {
             using (var page = new Page())
             {

@@ -14,7 +14,7 @@ namespace Tests
     public class ValidateTests
     {
         [Fact]
-        public void J6_ValidatesTheSettings()
+        public void ValidatesTheSettings()
         {
             Start();
             var example = Create();
